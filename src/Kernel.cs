@@ -277,6 +277,18 @@ namespace Egais_Master
 
         public static void Load_classificator()
         {
+            Data.МаркированныйАлкогольКоды = "";
+            Data.НЕМаркированныйАлкогольКоды = "";
+            foreach (string str1 in Kernel.ReadBD(Application.StartupPath + "\\schema\\Классификатор.txt").Split('\n'))
+            {
+                string[] strArray = str1.Split('=');
+                if (strArray.Length != 2)
+                    continue;
+                if (strArray[1].Trim() == "1")
+                    Data.МаркированныйАлкогольКоды += "<" + strArray[0].Trim() + ">";
+                else
+                    Data.НЕМаркированныйАлкогольКоды += "<" + strArray[0].Trim() + ">";
+            }
         }
 
         public static void Load_limit()
@@ -1226,6 +1238,78 @@ namespace Egais_Master
             using (HttpClient httpClient = new HttpClient())
                 str = httpClient.DeleteAsync(url).Result.Content.ReadAsStringAsync().Result;
             return str;
+        }
+
+        /// <summary>
+        /// Записывает документ в Documents под именем name вместо прежнего.
+        /// </summary>
+        public static void Сохранить_документ(string name, string xml, string outxml, string keyxml, string other = null)
+        {
+            lock (Data.БДЛокер)
+            {
+                using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
+                {
+                    sqLiteConnection.Open();
+                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "DELETE FROM Documents WHERE name = @name" };
+                    sqLiteCommand.Parameters.AddWithValue("@name", name);
+                    sqLiteCommand.ExecuteNonQuery();
+                    sqLiteCommand.CommandText = "INSERT INTO Documents (name, date, xml, outxml, keyxml, other) VALUES (@name, @date, @xml, @outxml, @keyxml, @other)";
+                    sqLiteCommand.Parameters.AddWithValue("@date", DateTime.Now.ToString());
+                    sqLiteCommand.Parameters.AddWithValue("@xml", xml);
+                    sqLiteCommand.Parameters.AddWithValue("@outxml", outxml);
+                    sqLiteCommand.Parameters.AddWithValue("@keyxml", keyxml);
+                    sqLiteCommand.Parameters.AddWithValue("@other", other);
+                    sqLiteCommand.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Поле документа Documents по имени; "" - документа нет.
+        /// </summary>
+        public static string Прочитать_документ(string name, string field = "xml")
+        {
+            lock (Data.БДЛокер)
+            {
+                using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
+                {
+                    sqLiteConnection.Open();
+                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "SELECT " + (field == "other" ? "other" : "xml") + " FROM Documents WHERE name = @name" };
+                    sqLiteCommand.Parameters.AddWithValue("@name", name);
+                    return Convert.ToString(sqLiteCommand.ExecuteScalar());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Полные остатки: текущие (name) и основа для кратких (name_start). Краткие сливаются с
+        /// основой через update; ошибка слияния оставляет текущие и пишется в их other.
+        /// </summary>
+        public static void Сохранить_остатки(string name, string Ответ, string Запрос, string Ответ_УТМ, Func<string, string, string> update = null)
+        {
+            if (update == null)
+            {
+                Kernel.Сохранить_документ(name, Ответ, Запрос, Ответ_УТМ);
+                Kernel.Сохранить_документ(name + "_start", Ответ, Запрос, Ответ_УТМ);
+                return;
+            }
+            string result = update(Kernel.Прочитать_документ(name + "_start"), Ответ);
+            if (!result.StartsWith("[ERROR]"))
+            {
+                Kernel.Сохранить_документ(name, result, Запрос, Ответ_УТМ);
+                return;
+            }
+            lock (Data.БДЛокер)
+            {
+                using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
+                {
+                    sqLiteConnection.Open();
+                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "UPDATE Documents SET other = @other WHERE name = @name" };
+                    sqLiteCommand.Parameters.AddWithValue("@other", result);
+                    sqLiteCommand.Parameters.AddWithValue("@name", name);
+                    sqLiteCommand.ExecuteNonQuery();
+                }
+            }
         }
 
         public static string Update1Reg(string ОстаткиРегистр1, string ОстаткиМиниРег1)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using System.Xml;
-using Egais_Master.Отчеты;
+using static Egais_Master.Отчеты;
 
 namespace Egais_Master
 {

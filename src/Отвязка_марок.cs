@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Forms;
+
+namespace Egais_Master
+{
+    public class Отвязка_марок : Form
+    {
+        public Отвязка_марок()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Forms;
+
+namespace Egais_Master
+{
+    public class ПереносВЛоб : Form
+    {
+        public ПереносВЛоб()
+        {
+        }
+
+    }
+}
