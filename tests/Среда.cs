@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Egais_Master;
+using UtmStub;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Egais_Master.Tests
+{
+    /// <summary>
+    /// Общая среда тестов: один поток окон (STA) с циклом сообщений, закрытие окон сообщений,
+    /// УТМ-заглушка на свободном порту, запуск программы и один проход опроса ответов.
+    /// </summary>
+    public static class Среда
+    {
+        private static Form окно_потока;
+        public static readonly List<string> Сообщения = new List<string>();
+        public static Utm Утм;
+        public static Главная Главная;
+
+        static Среда()
+        {
+            ManualResetEvent готово = new ManualResetEvent(false);
+            Thread поток = new Thread(() =>
+            {
+                окно_потока = new Form();
+                IntPtr h = окно_потока.Handle;
+                System.Windows.Forms.Timer закрыватель = new System.Windows.Forms.Timer { Interval = 200 };
+                закрыватель.Tick += (s, e) => Закрыть_сообщения();
+                закрыватель.Start();
+                готово.Set();
+                Application.Run();
+            });
+            поток.SetApartmentState(ApartmentState.STA);
+            поток.IsBackground = true;
+            поток.Start();
+            готово.WaitOne();
+        }
+
+        private static void Закрыть_сообщения()
+        {
+            foreach (Form окно in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (окно.GetType().Name.Contains("MessageBox"))
+                {
+                    FieldInfo поле = окно.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    lock (Сообщения)
+                        Сообщения.Add(Convert.ToString(поле?.GetValue(окно) ?? окно.Text));
+                    окно.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Выполняет действие в потоке окон и возвращает его исключение сюда.
+        /// </summary>
+        public static void UI(Action действие)
+        {
+            Exception ошибка = null;
+            окно_потока.Invoke((MethodInvoker)(() =>
+            {
+                try { действие(); }
+                catch (Exception e) { ошибка = e; }
+            }));
+            if (ошибка != null)
+                throw new Exception(ошибка.ToString());
+        }
+
+        public static T UI<T>(Func<T> функция)
+        {
+            T результат = default(T);
+            UI(() => { результат = функция(); });
+            return результат;
+        }
+
+        /// <summary>
+        /// Ждет условия, в потоке окон прокачивая сообщения.
+        /// </summary>
+        public static void Ждать(Func<bool> условие, int секунд = 60)
+        {
+            DateTime конец = DateTime.Now.AddSeconds(секунд);
+            while (!условие())
+            {
+                if (DateTime.Now > конец)
+                    throw new TimeoutException("Условие не выполнено за " + секунд + " с");
+                if (!окно_потока.InvokeRequired)
+                    Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// Новая база, заглушка УТМ (или адрес без УТМ) в файле настроек, запуск программы как в
+        /// Program.Main. Лимиты обнуляются, чтобы Mass_OUT_UTM не ждал.
+        /// </summary>
+        public static void Старт(bool с_утм = true)
+        {
+            Стоп();
+            UI(() => Program.Подготовить_папки());
+            foreach (string файл in Directory.GetFiles(Path.Combine(Application.StartupPath, "bd")))
+                File.Delete(файл);
+            string адрес = "http://localhost:1/";
+            if (с_утм)
+            {
+                Утм = new Utm();
+                Утм.Start(0);
+                адрес = Утм.Url;
+            }
+            Kernel.WriteBD(Program.Файл_настроек, адрес);
+            UI(() =>
+            {
+                Главная = new Главная();
+                IntPtr h = Главная.Handle;
+                Program.Подключение_к_УТМ(Главная);
+                Главная.timer1.Stop();
+            });
+            foreach (PropertyInfo лимит in typeof(Лимиты).GetProperties())
+                лимит.SetValue(null, 0);
+        }
+
+        public static void Стоп()
+        {
+            Утм?.Stop();
+            Утм = null;
+            if (Главная != null)
+                UI(() => { Главная.timer1.Stop(); Главная.Dispose(); });
+            Главная = null;
+        }
+
+        /// <summary>
+        /// Один проход опроса ответов УТМ (Главная.timer1_Tick) до его конца.
+        /// </summary>
+        public static void Опрос()
+        {
+            UI(() =>
+            {
+                typeof(Главная).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Главная, new object[] { null, EventArgs.Empty });
+                Ждать(() => Главная.timer1.Enabled);
+                Главная.timer1.Stop();
+            });
+        }
+
+        /// <summary>
+        /// Строки запроса к базе программы, поля текстом (NULL - null).
+        /// </summary>
+        public static List<string[]> Строки(string sql)
+        {
+            List<string[]> строки = new List<string[]>();
+            lock (Data.БДЛокер)
+            {
+                using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
+                {
+                    conn.Open();
+                    using (SQLiteDataReader r = new SQLiteCommand(sql, conn).ExecuteReader())
+                    {
+                        while (r.Read())
+                            строки.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : Convert.ToString(r.GetValue(i))).ToArray());
+                    }
+                }
+            }
+            return строки;
+        }
+
+        /// <summary>
+        /// Ждет, пока все строки журнала получат финальный статус, делая проходы опроса.
+        /// </summary>
+        public static void Опрос_до_финала(string таблица, string поле = "Статус")
+        {
+            Ждать(() =>
+            {
+                Опрос();
+                return Строки("SELECT " + поле + " FROM " + таблица).All(x => x[0] != null && x[0].StartsWith("[ФИНАЛ]"));
+            }, 90);
+        }
+    }
+}
