@@ -147,6 +147,23 @@ namespace Egais_Master.Tests
         }
 
         /// <summary>
+        /// Полные остатки обоих регистров от УТМ в таблицу Documents (как по кнопке окна остатков).
+        /// </summary>
+        public static void Запросить_остатки()
+        {
+            foreach (string[] запрос in new[] { new[] { "QueryRests_v2", "ReplyRests" }, new[] { "QueryRestsShop_v2", "ReplyRestsShop" } })
+            {
+                Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + запрос[0] + ".xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents Version=\"1.0\" xmlns:ns=\"http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01\"><ns:Owner><ns:FSRAR_ID>" + Data.ФСРАР_айди + "</ns:FSRAR_ID></ns:Owner><ns:Document><ns:" + запрос[0] + "/></ns:Document></ns:Documents>");
+                Kernel.OUT_UTM_BD("xml_zapros/" + запрос[0] + ".xml", "opt/in/" + запрос[0], запрос[1]);
+            }
+            Ждать(() =>
+            {
+                Опрос();
+                return Строки("SELECT name FROM Documents WHERE name IN ('ReplyRests', 'ReplyRestsShop')").Count == 2;
+            });
+        }
+
+        /// <summary>
         /// Строки запроса к базе программы, поля текстом (NULL - null).
         /// </summary>
         public static List<string[]> Строки(string sql)
