@@ -77,7 +77,8 @@ namespace Egais_Master
             string str = "";
             try
             {
-                str = new StreamReader(((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest).GetResponse() as System.Net.HttpWebResponse).GetResponseStream(), Encoding.UTF8).ReadToEnd();
+                using (StreamReader streamReader = new StreamReader(((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest).GetResponse() as System.Net.HttpWebResponse).GetResponseStream(), Encoding.UTF8))
+                    str = streamReader.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -1274,7 +1275,7 @@ namespace Egais_Master
                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     sqLiteConnection.Open();
-                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "SELECT " + (field == "other" ? "other" : "xml") + " FROM Documents WHERE name = @name" };
+                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "SELECT " + (field == "other" || field == "date" ? field : "xml") + " FROM Documents WHERE name = @name" };
                     sqLiteCommand.Parameters.AddWithValue("@name", name);
                     return Convert.ToString(sqLiteCommand.ExecuteScalar());
                 }

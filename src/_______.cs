@@ -28,7 +28,7 @@ namespace Egais_Master
         /// UTM version and license values are read once here. The version is prefixed with "4.", so
         /// a Data.Версия_Программы of 12 prints "v 4.12".
         /// </summary>
-        private void Главная_Shown(object sender, EventArgs e)
+        public void Главная_Shown(object sender, EventArgs e)
         {
             richTextBoxИнформация.Text = "Egais-Master v 4." + Data.Версия_Программы.ToString() + "\r\n" +
                 "Дата выпуска:" + Data.Дата_выпуска_программы + "\r\n" +

@@ -1,22 +1,48 @@
-using System;
-using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Egais_Master
 {
-    public class Остатки2гоРегистра : Form
+    /// <summary>
+    /// Остатки 2 регистра (торговый зал): то же окно, что и для 1 регистра, со своими документами.
+    /// </summary>
+    public class Остатки2гоРегистра : Остатки1гоРегистра
     {
-        public Остатки2гоРегистра()
+        protected override string Имя_документа => "ReplyRestsShop";
+        protected override string Краткие => "QueryRestsShop_Mini";
+        protected override string[] Столбцы => new[] { "Имя:4", "Количество:1", "Ед.:1", "Алкокод:2", "Блокировка:2" };
+
+        protected override string Документ_полных()
         {
+            return "QueryRestsShop_v2";
         }
 
-        public void load_XML(string Ответ, string Запрос, string Ответ_УТМ, bool фон)
+        protected override List<object> Загрузить(out string дата, out string счетчики)
         {
-            Kernel.Сохранить_остатки("ReplyRestsShop", Ответ, Запрос, Ответ_УТМ);
+            Остатки2го остатки = new Остатки2го();
+            остатки.Загрузить_из_БД(Имя_документа);
+            остатки.Произвести_определение_заблокированных(true);
+            дата = остатки.входящая_дата_с_учетом_коротких;
+            счетчики = остатки.Получить_счетчики_текстом();
+            return остатки.позиции_2го_рег.Select(x => (object)new positia(x)).ToList();
         }
 
-        public void load_short_XML(string Ответ, string Запрос, string Ответ_УТМ, bool фон)
+        private class positia
         {
-            Kernel.Сохранить_остатки("ReplyRestsShop", Ответ, Запрос, Ответ_УТМ, Kernel.Update2Reg);
+            public positia(Позиция2гоРегистра x)
+            {
+                Имя = x.Имя;
+                Количество = x.Количество;
+                Единица = x.Единица;
+                Алкокод = x.Алкокод;
+                Заблокирована = x.Заблокирована + (x.КомментарийБлокировки == "" ? "" : " " + x.КомментарийБлокировки);
+            }
+
+            public string Имя;
+            public double Количество;
+            public string Единица;
+            public string Алкокод;
+            public string Заблокирована;
         }
     }
 }

@@ -27,10 +27,11 @@ namespace Egais_Master.Tests
         static Среда()
         {
             ManualResetEvent готово = new ManualResetEvent(false);
+            Form окно = null;
             Thread поток = new Thread(() =>
             {
-                окно_потока = new Form();
-                IntPtr h = окно_потока.Handle;
+                окно = new Form();
+                IntPtr h = окно.Handle;
                 System.Windows.Forms.Timer закрыватель = new System.Windows.Forms.Timer { Interval = 200 };
                 закрыватель.Tick += (s, e) => Закрыть_сообщения();
                 закрыватель.Start();
@@ -41,6 +42,12 @@ namespace Egais_Master.Tests
             поток.IsBackground = true;
             поток.Start();
             готово.WaitOne();
+            окно_потока = окно;
+            // Под dotnet test программа "запущена" из папки testhost: данные программы - туда.
+            string папка_тестов = Path.GetDirectoryName(new Uri(typeof(Среда).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "schema"));
+            foreach (string файл in Directory.GetFiles(Path.Combine(папка_тестов, "schema")))
+                File.Copy(файл, Path.Combine(Application.StartupPath, "schema", Path.GetFileName(файл)), true);
         }
 
         private static void Закрыть_сообщения()
@@ -103,6 +110,7 @@ namespace Egais_Master.Tests
         {
             Стоп();
             UI(() => Program.Подготовить_папки());
+            SQLiteConnection.ClearAllPools();
             foreach (string файл in Directory.GetFiles(Path.Combine(Application.StartupPath, "bd")))
                 File.Delete(файл);
             string адрес = "http://localhost:1/";
