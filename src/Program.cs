@@ -3,6 +3,8 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Egais_Master.Tests")]
+
 namespace Egais_Master
 {
     public static class Program
