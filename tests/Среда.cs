@@ -24,8 +24,18 @@ namespace Egais_Master.Tests
         public static Utm Утм;
         public static Главная Главная;
 
+        private static FileStream замок;
+
         static Среда()
         {
+            // Под dotnet test все запуски делят одну папку программы (папку testhost) и ее базу:
+            // тестовые процессы работают по одному.
+            замок = new FileStream(Path.Combine(Path.GetTempPath(), "egais-master-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            while (true)
+            {
+                try { замок.Lock(0, 1); break; }
+                catch (IOException) { Thread.Sleep(500); }
+            }
             ManualResetEvent готово = new ManualResetEvent(false);
             Form окно = null;
             Thread поток = new Thread(() =>
@@ -110,6 +120,9 @@ namespace Egais_Master.Tests
         {
             Стоп();
             UI(() => Program.Подготовить_папки());
+            // Незакрытые читатели держат файл базы до сборки мусора: освободить перед удалением.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             SQLiteConnection.ClearAllPools();
             foreach (string файл in Directory.GetFiles(Path.Combine(Application.StartupPath, "bd")))
                 File.Delete(файл);
