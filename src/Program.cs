@@ -45,6 +45,8 @@ namespace Egais_Master
             if (string.IsNullOrEmpty(Data.ФСРАР_айди))
             {
                 Data.ФСРАР_айди = "0";
+                Data.Версия_УТМ = "";
+                Организация_Информация.ПолучитьИзXML("<A/>");
                 главная.lockPay();
                 главная.lockFree();
                 return;
