@@ -49,8 +49,9 @@ namespace Egais_Master
                         conn.Open();
                         using (SQLiteDataReader sqlR = new SQLiteCommand { Connection = conn, CommandText = "SELECT id, Справка2, Статус, Марки FROM Check_mark_Table ORDER BY id" }.ExecuteReader())
                         {
+                            // Марки хранятся по строке на марку; в ячейке списка - через "; ".
                             while (sqlR.Read())
-                                positions.Add(new positia(sqlR["id"].ToString(), sqlR["Справка2"].ToString(), sqlR["Статус"].ToString(), sqlR["Марки"].ToString()));
+                                positions.Add(new positia(sqlR["id"].ToString(), sqlR["Справка2"].ToString(), sqlR["Статус"].ToString(), sqlR["Марки"].ToString().Replace("\r\n", "; ").TrimEnd(';', ' ')));
                         }
                     }
                 }
