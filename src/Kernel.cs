@@ -233,22 +233,35 @@ namespace Egais_Master
                 Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "2");
                 int32 = 2;
             }
-            if (int32 >= 3)
+            if (int32 < 3)
+            {
+                lock (Data.БДЛокер)
+                {
+                    using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
+                    {
+                        sqLiteConnection.Open();
+                        using (SQLiteCommand sqLiteCommand1 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff ADD COLUMN Исходящий_XML TEXT;\r\n                                 ALTER TABLE Protocol_ActWriteOff ADD COLUMN Входящий_XML TEXT;", sqLiteConnection))
+                            sqLiteCommand1.ExecuteNonQuery();
+                        using (SQLiteCommand sqLiteCommand2 = new SQLiteCommand("UPDATE Protocol_ActWriteOff SET Исходящий_XML = outxml, Входящий_XML = inxml;", sqLiteConnection))
+                            sqLiteCommand2.ExecuteNonQuery();
+                        using (SQLiteCommand sqLiteCommand3 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff DROP COLUMN outxml;\r\n                                     ALTER TABLE Protocol_ActWriteOff DROP COLUMN inxml;", sqLiteConnection))
+                            sqLiteCommand3.ExecuteNonQuery();
+                    }
+                }
+                Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "3");
+            }
+            if (int32 >= 4)
                 return;
             lock (Data.БДЛокер)
             {
                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     sqLiteConnection.Open();
-                    using (SQLiteCommand sqLiteCommand1 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff ADD COLUMN Исходящий_XML TEXT;\r\n                                 ALTER TABLE Protocol_ActWriteOff ADD COLUMN Входящий_XML TEXT;", sqLiteConnection))
-                        sqLiteCommand1.ExecuteNonQuery();
-                    using (SQLiteCommand sqLiteCommand2 = new SQLiteCommand("UPDATE Protocol_ActWriteOff SET Исходящий_XML = outxml, Входящий_XML = inxml;", sqLiteConnection))
-                        sqLiteCommand2.ExecuteNonQuery();
-                    using (SQLiteCommand sqLiteCommand3 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff DROP COLUMN outxml;\r\n                                     ALTER TABLE Protocol_ActWriteOff DROP COLUMN inxml;", sqLiteConnection))
-                        sqLiteCommand3.ExecuteNonQuery();
+                    using (SQLiteCommand sqLiteCommand = new SQLiteCommand("ALTER TABLE Marki ADD COLUMN Источник TEXT;", sqLiteConnection))
+                        sqLiteCommand.ExecuteNonQuery();
                 }
             }
-            Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "3");
+            Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "4");
         }
 
         public static string UploadFile(string filename, string url)

@@ -17,23 +17,23 @@ namespace Egais_Master.Справочники
         /// <summary>
         /// Алкокод
         /// </summary>
-        public string Алкокод { get; set; } = "";
+        public string алкокод { get; set; } = "";
         /// <summary>
         /// Отметка о справке 2 по алкокоду
         /// </summary>
-        public string Справка2 { get; set; } = "";
+        public string справка2 { get; set; } = "";
         /// <summary>
         /// Значение марки
         /// </summary>
-        public string Значение_марки { get; set; } = "";
+        public string марка { get; set; } = "";
         /// <summary>
         /// Остаток в мл
         /// </summary>
-        public string Остаток_мл { get; set; } = "";
+        public string остаток { get; set; } = "";
         /// <summary>
         /// Отметка о списании
         /// </summary>
-        public string Списано { get; set; } = "";
+        public string списано { get; set; } = "";
         /// <summary>
         /// Источник
         /// </summary>
@@ -44,11 +44,11 @@ namespace Egais_Master.Справочники
         public Марка(string id, string алкокод, string справка2, string значение_марки, string остаток_мл, string списано, string источник)
         {
             this.id = id;
-            Алкокод = алкокод;
-            Справка2 = справка2;
-            Значение_марки = значение_марки;
-            Остаток_мл = остаток_мл;
-            Списано = списано;
+            this.алкокод = алкокод;
+            this.справка2 = справка2;
+            марка = значение_марки;
+            остаток = остаток_мл;
+            this.списано = списано;
             Источник = источник;
         }
         /// <summary>
@@ -88,9 +88,9 @@ namespace Egais_Master.Справочники
         /// </summary>
         public static string Запрос_поиска()
         {
-            // Every branch expects an @searchText parameter. Остаток_мл and Источник are not
+            // Every branch expects an @searchText parameter. остаток and Источник are not
             // searched.
-            return "(id LIKE '%' || @searchText || '%' OR Алкокод LIKE '%' || @searchText || '%' OR Справка2 LIKE '%' || @searchText || '%'  OR Значение_марки LIKE '%' || @searchText || '%'  OR Списано LIKE '%' || @searchText || '%')";
+            return "(id LIKE '%' || @searchText || '%' OR алкокод LIKE '%' || @searchText || '%' OR справка2 LIKE '%' || @searchText || '%'  OR марка LIKE '%' || @searchText || '%'  OR списано LIKE '%' || @searchText || '%')";
         }
         /// <summary>
         /// Проверка марки на русский язык

@@ -70,5 +70,34 @@ namespace Egais_Master.Справочники
         {
 
         }
+        /// <summary>
+        /// Служебная функция для формирования данных в таблице
+        /// </summary>
+        public static int[] Коэффициенты_заголовков()
+        {
+            // One width weight per property, in declaration order.
+            return new int[] { 1, 2, 3, 2, 2, 2, 1, 1, 3, 3, 1, 1, 1, 1 };
+        }
+        /// <summary>
+        /// Служебная функция для формирования формы просмотра справочника
+        /// </summary>
+        public static string Имя_справочника()
+        {
+            return "Организации";
+        }
+        /// <summary>
+        /// Служебная функция для формирования базы данных
+        /// </summary>
+        public static string Имя_таблицы()
+        {
+            return "Organizacii";
+        }
+        /// <summary>
+        /// Служебная функция для формирования sql запроса поиска в таблице
+        /// </summary>
+        public static string Запрос_поиска()
+        {
+            return "(id LIKE '%' || @searchText || '%' OR FSRAR_ID LIKE '%' || @searchText || '%' OR Полное_название LIKE '%' || @searchText || '%' OR Сокращенное_название LIKE '%' || @searchText || '%' OR ИНН LIKE '%' || @searchText || '%' OR КПП LIKE '%' || @searchText || '%')";
+        }
     }
 }

@@ -139,9 +139,7 @@ namespace Egais_Master.Универсальные_операции
                         }
                         else
                         {
-                            // The insert also writes the id column, so an explicit id is stored as
-                            // given. For Организация an unset id is 0, and every unsaved object
-                            // shares that 0 and overwrites the previous one.
+                            // The insert leaves id out, so the table gives the new row its id.
                             query = BuildInsertQuery(entity);
                         }
 
@@ -373,9 +371,9 @@ namespace Egais_Master.Универсальные_операции
         /// <param name="entity">Объект</param>
         private string BuildInsertQuery<T>(T entity)
         {
-            // Every property, id included, becomes a column. For a class with id and Алкокод this
-            // gives INSERT INTO t (id, Алкокод) VALUES (@id, @Алкокод).
-            var properties = typeof(T).GetProperties();
+            // Every property but id becomes a column. For a class with id and алкокод this
+            // gives INSERT INTO t (алкокод) VALUES (@алкокод).
+            var properties = typeof(T).GetProperties().Where(prop => prop.Name != "id").ToArray();
             var columns = properties.Select(prop => prop.Name).ToArray();
             var values = properties.Select(prop => $"@{prop.Name}").ToArray();
 
