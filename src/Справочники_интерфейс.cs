@@ -17,7 +17,6 @@ namespace Egais_Master
     {
         private IContainer components;
         private DataGridView dataGridView1;
-        private BindingSource bindingSource1;
         public Panel panel1;
         private ComboBox comboBox1;
         private TextBox textBox1;
@@ -48,12 +47,13 @@ namespace Egais_Master
             бд.Создать_таблицу<T>();
             Загрузить = поиск =>
             {
-                bindingSource1.DataSource = бд.Загрузить_из_бд_список<T>(запрос_поиска, new Dictionary<string, object> { { "@searchText", поиск } });
+                dataGridView1.DataSource = new BindingList<T>(бд.Загрузить_из_бд_список<T>(запрос_поиска, new Dictionary<string, object> { { "@searchText", поиск } }));
                 PropertyInfo[] свойства = typeof(T).GetProperties();
                 for (int i = 0; i < свойства.Length; i++)
                     dataGridView1.Columns[свойства[i].Name].FillWeight = коэффициенты[i];
+                dataGridView1.PerformLayout();
                 dataGridView1.Columns["id"].ReadOnly = true;
-                label2.Text = "Записей: " + bindingSource1.Count;
+                label2.Text = "Записей: " + dataGridView1.Rows.Count;
             };
             Сохранить = запись => бд.Сохранить_в_бд_запись((T)запись);
             Удалить = запись => бд.Удалить_запись(int.TryParse(Convert.ToString(typeof(T).GetProperty("id").GetValue(запись)), out int id) ? id : 0);
@@ -87,7 +87,9 @@ namespace Egais_Master
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
-            bindingSource1.AddNew();
+            IBindingList список = (IBindingList)dataGridView1.DataSource;
+            список.AddNew();
+            dataGridView1.CurrentCell = dataGridView1.Rows[список.Count - 1].Cells[0];
         }
 
         /// <summary>
@@ -95,10 +97,10 @@ namespace Egais_Master
         /// </summary>
         private void button3_Click(object sender, EventArgs e)
         {
-            if (bindingSource1.Current == null) return;
+            if (dataGridView1.CurrentRow == null) return;
             dataGridView1.EndEdit();
-            bindingSource1.EndEdit();
-            Сохранить(bindingSource1.Current);
+            BindingContext[dataGridView1.DataSource].EndCurrentEdit();
+            Сохранить(dataGridView1.CurrentRow.DataBoundItem);
             Загрузить(textBox1.Text);
         }
 
@@ -107,8 +109,8 @@ namespace Egais_Master
         /// </summary>
         private void button4_Click(object sender, EventArgs e)
         {
-            if (bindingSource1.Current == null) return;
-            Удалить(bindingSource1.Current);
+            if (dataGridView1.CurrentRow == null) return;
+            Удалить(dataGridView1.CurrentRow.DataBoundItem);
             Загрузить(textBox1.Text);
         }
 
@@ -123,9 +125,7 @@ namespace Egais_Master
 
         private void InitializeComponent()
         {
-            components = new Container();
             dataGridView1 = new DataGridView();
-            bindingSource1 = new BindingSource(components);
             panel1 = new Panel();
             comboBox1 = new ComboBox();
             textBox1 = new TextBox();
@@ -135,7 +135,6 @@ namespace Egais_Master
             button4 = new Button();
             label2 = new Label();
             ((ISupportInitialize)dataGridView1).BeginInit();
-            ((ISupportInitialize)bindingSource1).BeginInit();
             panel1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -146,7 +145,6 @@ namespace Egais_Master
             dataGridView1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             dataGridView1.BackgroundColor = Color.White;
-            dataGridView1.DataSource = bindingSource1;
             dataGridView1.Location = new Point(12, 112);
             dataGridView1.MultiSelect = false;
             dataGridView1.Name = "dataGridView1";
@@ -260,7 +258,6 @@ namespace Egais_Master
             this.Text = "Egais-Master — Справочники";
             this.Shown += Справочники_интерфейс_Shown;
             ((ISupportInitialize)dataGridView1).EndInit();
-            ((ISupportInitialize)bindingSource1).EndInit();
             panel1.ResumeLayout(false);
             panel1.PerformLayout();
             this.ResumeLayout(false);
