@@ -24,13 +24,24 @@ namespace Egais_Master.Tests
         public static Utm Утм;
         public static Главная Главная;
 
+        private static FileStream замок;
+
         static Среда()
         {
+            // Под dotnet test все запуски делят одну папку программы (папку testhost) и ее базу:
+            // тестовые процессы работают по одному.
+            замок = new FileStream(Path.Combine(Path.GetTempPath(), "egais-master-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            while (true)
+            {
+                try { замок.Lock(0, 1); break; }
+                catch (IOException) { Thread.Sleep(500); }
+            }
             ManualResetEvent готово = new ManualResetEvent(false);
+            Form окно = null;
             Thread поток = new Thread(() =>
             {
-                окно_потока = new Form();
-                IntPtr h = окно_потока.Handle;
+                окно = new Form();
+                IntPtr h = окно.Handle;
                 System.Windows.Forms.Timer закрыватель = new System.Windows.Forms.Timer { Interval = 200 };
                 закрыватель.Tick += (s, e) => Закрыть_сообщения();
                 закрыватель.Start();
@@ -41,6 +52,12 @@ namespace Egais_Master.Tests
             поток.IsBackground = true;
             поток.Start();
             готово.WaitOne();
+            окно_потока = окно;
+            // Под dotnet test программа "запущена" из папки testhost: данные программы - туда.
+            string папка_тестов = Path.GetDirectoryName(new Uri(typeof(Среда).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "schema"));
+            foreach (string файл in Directory.GetFiles(Path.Combine(папка_тестов, "schema")))
+                File.Copy(файл, Path.Combine(Application.StartupPath, "schema", Path.GetFileName(файл)), true);
         }
 
         private static void Закрыть_сообщения()
@@ -103,6 +120,10 @@ namespace Egais_Master.Tests
         {
             Стоп();
             UI(() => Program.Подготовить_папки());
+            // Незакрытые читатели держат файл базы до сборки мусора: освободить перед удалением.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            SQLiteConnection.ClearAllPools();
             foreach (string файл in Directory.GetFiles(Path.Combine(Application.StartupPath, "bd")))
                 File.Delete(файл);
             string адрес = "http://localhost:1/";
