@@ -227,7 +227,7 @@ namespace Egais_Master
 
         /// <summary>
         /// Очередь исходящих. Она берет общий список FunctionList себе, поэтому окно утилит
-        /// недоступно, пока она открыта, и по ее закрытии забирает список обратно.
+        /// недоступно (и его список пуст), пока она открыта, и по ее закрытии забирает список обратно.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
@@ -239,6 +239,7 @@ namespace Egais_Master
             };
             очередь.Show(this);
             Enabled = false;
+            listView1.VirtualListSize = 0;
         }
 
         private void button2_Click(object sender, EventArgs e)
