@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -1252,6 +1253,22 @@ namespace Egais_Master
             using (HttpClient httpClient = new HttpClient())
                 str = httpClient.DeleteAsync(url).Result.Content.ReadAsStringAsync().Result;
             return str;
+        }
+
+        /// <summary>
+        /// Запрос ЕГАИС: документ documentType от Data.ФСРАР_айди с одним параметром или без.
+        /// </summary>
+        public static string Запрос_ЕГАИС(string documentType, string name = null, string value = null)
+        {
+            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
+            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
+            XElement xml = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
+                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
+                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
+                new XElement(ns + "Document", new XElement(ns + documentType, name == null ? null :
+                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
+                        new XElement(qp + "Name", name), new XElement(qp + "Value", value))))));
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -109,22 +108,6 @@ namespace Egais_Master
             Обновление_Списка();
         }
 
-        /// <summary>
-        /// QueryRestBCode: марки справки 2 (параметр ФОРМА2).
-        /// </summary>
-        private static string Запрос_марок(string справка2)
-        {
-            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
-            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
-            XElement документ = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
-                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
-                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
-                new XElement(ns + "Document", new XElement(ns + "QueryRestBCode",
-                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
-                        new XElement(qp + "Name", "ФОРМА2"), new XElement(qp + "Value", справка2))))));
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + документ;
-        }
-
         #endregion
 
         private List<positia> positions;
@@ -204,7 +187,7 @@ namespace Egais_Master
                         cmd.Parameters.AddWithValue("@Справка2", позиция.Справка2);
                         cmd.Parameters.AddWithValue("@Алкокод", позиция.Алкокод);
                         cmd.ExecuteNonQuery();
-                        запросы.Add(Запрос_марок(позиция.Справка2));
+                        запросы.Add(Kernel.Запрос_ЕГАИС("QueryRestBCode", "ФОРМА2", позиция.Справка2));
                     }
                 }
             }

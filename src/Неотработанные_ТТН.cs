@@ -53,19 +53,6 @@ namespace Egais_Master
                 .ToList();
         }
 
-        private static string Запрос_QueryNATTN()
-        {
-            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
-            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
-            XElement документ = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
-                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
-                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
-                new XElement(ns + "Document", new XElement(ns + "QueryNATTN",
-                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
-                        new XElement(qp + "Name", "КОД"), new XElement(qp + "Value", Data.ФСРАР_айди))))));
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + документ;
-        }
-
         public void analiz()
         {
             positions = new List<positia>();
@@ -141,7 +128,7 @@ namespace Egais_Master
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
-            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryNATTN.xml", Запрос_QueryNATTN());
+            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryNATTN.xml", Kernel.Запрос_ЕГАИС("QueryNATTN", "КОД", Data.ФСРАР_айди));
             Kernel.OUT_UTM_BD("xml_zapros/QueryNATTN.xml", "opt/in/QueryNATTN", "NoAnswerTTN");
             label2.Text = "Запрос отправлен: список придет в течение нескольких минут, затем обновите";
         }

@@ -52,9 +52,7 @@ namespace Egais_Master
         /// </summary>
         private void Запросить(string documentType, string registrator)
         {
-            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + documentType + ".xml",
-                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents Version=\"1.0\" xmlns:ns=\"http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01\"><ns:Owner><ns:FSRAR_ID>" +
-                Data.ФСРАР_айди + "</ns:FSRAR_ID></ns:Owner><ns:Document><ns:" + documentType + "/></ns:Document></ns:Documents>");
+            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + documentType + ".xml", Kernel.Запрос_ЕГАИС(documentType));
             Kernel.OUT_UTM_BD("xml_zapros/" + documentType + ".xml", "opt/in/" + documentType, registrator);
             labelДата.Text = "Запрос отправлен, ответ придет через опрос УТМ";
         }

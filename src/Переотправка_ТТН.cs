@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -30,19 +29,6 @@ namespace Egais_Master
         public Переотправка_ТТН()
         {
             InitializeComponent();
-        }
-
-        private static string Запрос_QueryResendDoc(string рег_номер)
-        {
-            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
-            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
-            XElement документ = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
-                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
-                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
-                new XElement(ns + "Document", new XElement(ns + "QueryResendDoc",
-                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
-                        new XElement(qp + "Name", "WBREGID"), new XElement(qp + "Value", рег_номер))))));
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + документ;
         }
 
         public void analiz()
@@ -169,7 +155,7 @@ namespace Egais_Master
                     }
                 }
             }
-            Kernel.Mass_OUT_UTM("TTN_Reload", номера.Select(Запрос_QueryResendDoc).ToList(), Лимиты.ПерезапросТТН);
+            Kernel.Mass_OUT_UTM("TTN_Reload", номера.Select(x => Kernel.Запрос_ЕГАИС("QueryResendDoc", "WBREGID", x)).ToList(), Лимиты.ПерезапросТТН);
             analiz();
         }
 

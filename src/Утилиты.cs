@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -88,23 +87,6 @@ namespace Egais_Master
             if (таблица == "Get_History_Form_2")
                 return "CREATE TABLE IF NOT EXISTS Get_History_Form_2 (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, Справка2 TEXT, История_движения TEXT)";
             return "CREATE TABLE IF NOT EXISTS " + таблица + " (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, ФСРАР_ID TEXT, ИНН TEXT, КПП TEXT, НаименованиеПолное TEXT, НаименованиеКороткое TEXT, Страна TEXT, Регион TEXT, Адрес TEXT)";
-        }
-
-        /// <summary>
-        /// Запрос ЕГАИС с одним параметром (QueryClients_v2, QueryForm2History).
-        /// </summary>
-        private static string Запрос(string документ, string параметр, string значение)
-        {
-            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
-            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
-            XNamespace doc = "http://fsrar.ru/WEGAIS/" + документ;
-            XElement xml = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
-                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
-                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
-                new XElement(ns + "Document", new XElement(ns + документ,
-                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
-                        new XElement(qp + "Name", параметр), new XElement(qp + "Value", значение))))));
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>
@@ -275,7 +257,7 @@ namespace Egais_Master
                         cmd.Parameters.AddWithValue("@НомерСтроки", i);
                         cmd.Parameters.AddWithValue("@значение", значения[i]);
                         cmd.ExecuteNonQuery();
-                        запросы.Add(Запрос(Документы[вид], Параметры[вид], значения[i]));
+                        запросы.Add(Kernel.Запрос_ЕГАИС(Документы[вид], Параметры[вид], значения[i]));
                     }
                 }
             }

@@ -174,7 +174,7 @@ namespace Egais_Master.Tests
         {
             foreach (string[] запрос in new[] { new[] { "QueryRests_v2", "ReplyRests" }, new[] { "QueryRestsShop_v2", "ReplyRestsShop" } })
             {
-                Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + запрос[0] + ".xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents Version=\"1.0\" xmlns:ns=\"http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01\"><ns:Owner><ns:FSRAR_ID>" + Data.ФСРАР_айди + "</ns:FSRAR_ID></ns:Owner><ns:Document><ns:" + запрос[0] + "/></ns:Document></ns:Documents>");
+                Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + запрос[0] + ".xml", Kernel.Запрос_ЕГАИС(запрос[0]));
                 Kernel.OUT_UTM_BD("xml_zapros/" + запрос[0] + ".xml", "opt/in/" + запрос[0], запрос[1]);
             }
             Ждать(() =>
