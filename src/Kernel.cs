@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -77,7 +78,8 @@ namespace Egais_Master
             string str = "";
             try
             {
-                str = new StreamReader(((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest).GetResponse() as System.Net.HttpWebResponse).GetResponseStream(), Encoding.UTF8).ReadToEnd();
+                using (StreamReader streamReader = new StreamReader(((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest).GetResponse() as System.Net.HttpWebResponse).GetResponseStream(), Encoding.UTF8))
+                    str = streamReader.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -233,22 +235,35 @@ namespace Egais_Master
                 Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "2");
                 int32 = 2;
             }
-            if (int32 >= 3)
+            if (int32 < 3)
+            {
+                lock (Data.БДЛокер)
+                {
+                    using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
+                    {
+                        sqLiteConnection.Open();
+                        using (SQLiteCommand sqLiteCommand1 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff ADD COLUMN Исходящий_XML TEXT;\r\n                                 ALTER TABLE Protocol_ActWriteOff ADD COLUMN Входящий_XML TEXT;", sqLiteConnection))
+                            sqLiteCommand1.ExecuteNonQuery();
+                        using (SQLiteCommand sqLiteCommand2 = new SQLiteCommand("UPDATE Protocol_ActWriteOff SET Исходящий_XML = outxml, Входящий_XML = inxml;", sqLiteConnection))
+                            sqLiteCommand2.ExecuteNonQuery();
+                        using (SQLiteCommand sqLiteCommand3 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff DROP COLUMN outxml;\r\n                                     ALTER TABLE Protocol_ActWriteOff DROP COLUMN inxml;", sqLiteConnection))
+                            sqLiteCommand3.ExecuteNonQuery();
+                    }
+                }
+                Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "3");
+            }
+            if (int32 >= 4)
                 return;
             lock (Data.БДЛокер)
             {
                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     sqLiteConnection.Open();
-                    using (SQLiteCommand sqLiteCommand1 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff ADD COLUMN Исходящий_XML TEXT;\r\n                                 ALTER TABLE Protocol_ActWriteOff ADD COLUMN Входящий_XML TEXT;", sqLiteConnection))
-                        sqLiteCommand1.ExecuteNonQuery();
-                    using (SQLiteCommand sqLiteCommand2 = new SQLiteCommand("UPDATE Protocol_ActWriteOff SET Исходящий_XML = outxml, Входящий_XML = inxml;", sqLiteConnection))
-                        sqLiteCommand2.ExecuteNonQuery();
-                    using (SQLiteCommand sqLiteCommand3 = new SQLiteCommand("ALTER TABLE Protocol_ActWriteOff DROP COLUMN outxml;\r\n                                     ALTER TABLE Protocol_ActWriteOff DROP COLUMN inxml;", sqLiteConnection))
-                        sqLiteCommand3.ExecuteNonQuery();
+                    using (SQLiteCommand sqLiteCommand = new SQLiteCommand("ALTER TABLE Marki ADD COLUMN Источник TEXT;", sqLiteConnection))
+                        sqLiteCommand.ExecuteNonQuery();
                 }
             }
-            Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "3");
+            Kernel.WriteBD(Application.StartupPath + "\\bd\\" + Data.ФСРАР_айди + "_migrate.txt", "4");
         }
 
         public static string UploadFile(string filename, string url)
@@ -1241,6 +1256,22 @@ namespace Egais_Master
         }
 
         /// <summary>
+        /// Запрос ЕГАИС: документ documentType от Data.ФСРАР_айди с одним параметром или без.
+        /// </summary>
+        public static string Запрос_ЕГАИС(string documentType, string name = null, string value = null)
+        {
+            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
+            XNamespace qp = "http://fsrar.ru/WEGAIS/QueryParameters";
+            XElement xml = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
+                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "qp", qp),
+                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
+                new XElement(ns + "Document", new XElement(ns + documentType, name == null ? null :
+                    new XElement(qp + "Parameters", new XElement(qp + "Parameter",
+                        new XElement(qp + "Name", name), new XElement(qp + "Value", value))))));
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
         /// Записывает документ в Documents под именем name вместо прежнего.
         /// </summary>
         public static void Сохранить_документ(string name, string xml, string outxml, string keyxml, string other = null)
@@ -1274,7 +1305,7 @@ namespace Egais_Master
                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     sqLiteConnection.Open();
-                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "SELECT " + (field == "other" ? "other" : "xml") + " FROM Documents WHERE name = @name" };
+                    SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "SELECT " + (field == "other" || field == "date" ? field : "xml") + " FROM Documents WHERE name = @name" };
                     sqLiteCommand.Parameters.AddWithValue("@name", name);
                     return Convert.ToString(sqLiteCommand.ExecuteScalar());
                 }

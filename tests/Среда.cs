@@ -24,13 +24,24 @@ namespace Egais_Master.Tests
         public static Utm Утм;
         public static Главная Главная;
 
+        private static FileStream замок;
+
         static Среда()
         {
+            // Под dotnet test все запуски делят одну папку программы (папку testhost) и ее базу:
+            // тестовые процессы работают по одному.
+            замок = new FileStream(Path.Combine(Path.GetTempPath(), "egais-master-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            while (true)
+            {
+                try { замок.Lock(0, 1); break; }
+                catch (IOException) { Thread.Sleep(500); }
+            }
             ManualResetEvent готово = new ManualResetEvent(false);
+            Form окно = null;
             Thread поток = new Thread(() =>
             {
-                окно_потока = new Form();
-                IntPtr h = окно_потока.Handle;
+                окно = new Form();
+                IntPtr h = окно.Handle;
                 System.Windows.Forms.Timer закрыватель = new System.Windows.Forms.Timer { Interval = 200 };
                 закрыватель.Tick += (s, e) => Закрыть_сообщения();
                 закрыватель.Start();
@@ -41,6 +52,12 @@ namespace Egais_Master.Tests
             поток.IsBackground = true;
             поток.Start();
             готово.WaitOne();
+            окно_потока = окно;
+            // Под dotnet test программа "запущена" из папки testhost: данные программы - туда.
+            string папка_тестов = Path.GetDirectoryName(new Uri(typeof(Среда).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "schema"));
+            foreach (string файл in Directory.GetFiles(Path.Combine(папка_тестов, "schema")))
+                File.Copy(файл, Path.Combine(Application.StartupPath, "schema", Path.GetFileName(файл)), true);
         }
 
         private static void Закрыть_сообщения()
@@ -103,6 +120,10 @@ namespace Egais_Master.Tests
         {
             Стоп();
             UI(() => Program.Подготовить_папки());
+            // Незакрытые читатели держат файл базы до сборки мусора: освободить перед удалением.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            SQLiteConnection.ClearAllPools();
             foreach (string файл in Directory.GetFiles(Path.Combine(Application.StartupPath, "bd")))
                 File.Delete(файл);
             string адрес = "http://localhost:1/";
@@ -153,7 +174,7 @@ namespace Egais_Master.Tests
         {
             foreach (string[] запрос in new[] { new[] { "QueryRests_v2", "ReplyRests" }, new[] { "QueryRestsShop_v2", "ReplyRestsShop" } })
             {
-                Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + запрос[0] + ".xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents Version=\"1.0\" xmlns:ns=\"http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01\"><ns:Owner><ns:FSRAR_ID>" + Data.ФСРАР_айди + "</ns:FSRAR_ID></ns:Owner><ns:Document><ns:" + запрос[0] + "/></ns:Document></ns:Documents>");
+                Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\" + запрос[0] + ".xml", Kernel.Запрос_ЕГАИС(запрос[0]));
                 Kernel.OUT_UTM_BD("xml_zapros/" + запрос[0] + ".xml", "opt/in/" + запрос[0], запрос[1]);
             }
             Ждать(() =>
