@@ -3,6 +3,8 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Egais_Master.Tests")]
+
 namespace Egais_Master
 {
     public static class Program
@@ -43,6 +45,8 @@ namespace Egais_Master
             if (string.IsNullOrEmpty(Data.ФСРАР_айди))
             {
                 Data.ФСРАР_айди = "0";
+                Data.Версия_УТМ = "";
+                Организация_Информация.ПолучитьИзXML("<A/>");
                 главная.lockPay();
                 главная.lockFree();
                 return;
