@@ -36,9 +36,6 @@ namespace Egais_Master
 
         private const string Таблица = "CREATE TABLE IF NOT EXISTS Peresort (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, Запрос_списание TEXT, Статус_списание TEXT, Запрос_постановка TEXT, Статус_постановка TEXT, Алкокод_списание TEXT, Алкокод TEXT, Имя TEXT, Объем TEXT, Крепость TEXT, КодВидаПродукции TEXT, Производитель TEXT, Количество REAL)";
 
-        private XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
-        private XNamespace pref = "http://fsrar.ru/WEGAIS/ProductRef_v2";
-
         private List<Позиция2гоРегистра> недостачи = new List<Позиция2гоРегистра>();
         private List<Позиция2гоРегистра> излишки = new List<Позиция2гоРегистра>();
         private List<Позиция2гоРегистра> выбор_недостачи = new List<Позиция2гоРегистра>();
@@ -71,48 +68,35 @@ namespace Egais_Master
             InitializeComponent();
         }
 
-        private XElement Документ(string тип, params object[] содержимое)
+        /// <summary>
+        /// ActChargeOnShop_v2: постановка количества продукции на 2й регистр (Производитель -
+        /// содержимое pref:Producer из остатков 2го регистра).
+        /// </summary>
+        private static string ActChargeOnShop_v2(int номер, string алкокод, string имя, string объем, string крепость, string код_вида, string производитель, double количество)
         {
-            return new XElement(ns + "Documents", new XAttribute("Version", "1.0"), new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "pref", pref),
-                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
-                new XElement(ns + "Document", new XElement(ns + тип, содержимое)));
-        }
-
-        private string ActWriteOffShop_v2(string номер, string алкокод, double количество)
-        {
-            XNamespace awr = "http://fsrar.ru/WEGAIS/ActWriteOffShop_v2";
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + Документ("ActWriteOffShop_v2", new XAttribute(XNamespace.Xmlns + "awr", awr),
-                new XElement(awr + "Identity", номер),
-                new XElement(awr + "Header",
-                    new XElement(awr + "ActNumber", номер),
-                    new XElement(awr + "ActDate", DateTime.Now.ToString("yyyy-MM-dd")),
-                    new XElement(awr + "TypeWriteOff", "Пересортица"),
-                    new XElement(awr + "Note", "Пересортица")),
-                new XElement(awr + "Content", new XElement(awr + "Position",
-                    new XElement(awr + "Identity", 1),
-                    new XElement(awr + "Product", new XElement(pref + "AlcCode", алкокод)),
-                    new XElement(awr + "Quantity", количество.ToString(CultureInfo.InvariantCulture)))));
-        }
-
-        private string ActChargeOnShop_v2(string номер, string алкокод, string имя, string объем, string крепость, string код_вида, double количество)
-        {
+            XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
             XNamespace ainp = "http://fsrar.ru/WEGAIS/ActChargeOnShop_v2";
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + Документ("ActChargeOnShop_v2", new XAttribute(XNamespace.Xmlns + "ainp", ainp),
-                new XElement(ainp + "Identity", номер),
-                new XElement(ainp + "Header",
-                    new XElement(ainp + "Number", номер),
-                    new XElement(ainp + "ActDate", DateTime.Now.ToString("yyyy-MM-dd")),
-                    new XElement(ainp + "TypeChargeOn", "Пересортица"),
-                    new XElement(ainp + "Note", "Пересортица")),
-                new XElement(ainp + "Content", new XElement(ainp + "Position",
-                    new XElement(ainp + "Identity", 1),
-                    new XElement(ainp + "Product",
-                        new XElement(pref + "FullName", имя),
-                        new XElement(pref + "AlcCode", алкокод),
-                        new XElement(pref + "Capacity", объем),
-                        new XElement(pref + "AlcVolume", крепость),
-                        new XElement(pref + "ProductVCode", код_вида)),
-                    new XElement(ainp + "Quantity", количество.ToString(CultureInfo.InvariantCulture)))));
+            XNamespace pref = "http://fsrar.ru/WEGAIS/ProductRef_v2";
+            string номер_акта = DateTime.Now.ToString("yyMMddHHmmss") + номер;
+            XElement документ = new XElement(ns + "Documents", new XAttribute("Version", "1.0"),
+                new XAttribute(XNamespace.Xmlns + "ns", ns), new XAttribute(XNamespace.Xmlns + "ainp", ainp), new XAttribute(XNamespace.Xmlns + "pref", pref),
+                new XElement(ns + "Owner", new XElement(ns + "FSRAR_ID", Data.ФСРАР_айди)),
+                new XElement(ns + "Document", new XElement(ns + "ActChargeOnShop_v2",
+                    new XElement(ainp + "Header",
+                        new XElement(ainp + "Number", номер_акта),
+                        new XElement(ainp + "ActDate", DateTime.Now.ToString("yyyy-MM-dd")),
+                        new XElement(ainp + "TypeChargeOn", "Пересортица")),
+                    new XElement(ainp + "Content", new XElement(ainp + "Position",
+                        new XElement(ainp + "Identity", 1),
+                        new XElement(ainp + "Product",
+                            new XElement(pref + "FullName", имя),
+                            new XElement(pref + "AlcCode", алкокод),
+                            new XElement(pref + "Capacity", объем),
+                            new XElement(pref + "AlcVolume", крепость),
+                            new XElement(pref + "ProductVCode", код_вида),
+                            XElement.Parse("<pref:Producer xmlns:pref=\"" + pref + "\" xmlns:oref=\"http://fsrar.ru/WEGAIS/ClientRef_v2\">" + производитель + "</pref:Producer>")),
+                        new XElement(ainp + "Quantity", количество.ToString(CultureInfo.InvariantCulture)))))));
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" + документ;
         }
 
         /// <summary>
@@ -256,7 +240,7 @@ namespace Egais_Master
                         cmd.Parameters.AddWithValue("@Производитель", недостача.Производитель_XML ?? "");
                         cmd.Parameters.AddWithValue("@Количество", пары[i].Количество);
                         cmd.ExecuteNonQuery();
-                        запросы.Add(ActWriteOffShop_v2(DateTime.Now.ToString("yyMMddHHmmss") + i, пары[i].Излишек.Алкокод, пары[i].Количество));
+                        запросы.Add(Списание_2_рег.Акт_списания("Пересортица", new List<(Позиция2гоРегистра, double)> { (пары[i].Излишек, пары[i].Количество) }));
                     }
                 }
             }
@@ -289,14 +273,14 @@ namespace Egais_Master
                     SQLiteCommand cmd = new SQLiteCommand { Connection = conn, CommandText = "UPDATE Peresort SET Статус_списание = '[ФИНАЛ] Проведен', Статус_постановка = '[ОТПРАВКА]' WHERE Запрос_списание = @regId" };
                     cmd.Parameters.AddWithValue("@regId", Запрос_списание);
                     cmd.ExecuteNonQuery();
-                    cmd.CommandText = "SELECT НомерСтроки, Алкокод, Имя, Объем, Крепость, КодВидаПродукции, Количество FROM Peresort WHERE Запрос_списание = @regId";
+                    cmd.CommandText = "SELECT НомерСтроки, Алкокод, Имя, Объем, Крепость, КодВидаПродукции, Производитель, Количество FROM Peresort WHERE Запрос_списание = @regId";
                     using (SQLiteDataReader sqlR = cmd.ExecuteReader())
                     {
                         if (sqlR.Read())
                         {
                             int номер = sqlR.GetInt32(0);
                             запросы.AddRange(Enumerable.Repeat("", номер + 1));
-                            запросы[номер] = ActChargeOnShop_v2(DateTime.Now.ToString("yyMMddHHmmss") + номер, sqlR.GetString(1), sqlR.GetString(2), sqlR.GetString(3), sqlR.GetString(4), sqlR.GetString(5), sqlR.GetDouble(6));
+                            запросы[номер] = ActChargeOnShop_v2(номер, sqlR.GetString(1), sqlR.GetString(2), sqlR.GetString(3), sqlR.GetString(4), sqlR.GetString(5), sqlR.GetString(6), sqlR.GetDouble(7));
                         }
                     }
                 }

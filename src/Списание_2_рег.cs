@@ -68,7 +68,7 @@ namespace Egais_Master
         /// <summary>
         /// Акт списания с 2го регистра
         /// </summary>
-        private static string Акт_списания(string причина, List<(Позиция2гоРегистра Позиция, double Количество)> позиции)
+        internal static string Акт_списания(string причина, List<(Позиция2гоРегистра Позиция, double Количество)> позиции)
         {
             XNamespace ns = "http://fsrar.ru/WEGAIS/WB_DOC_SINGLE_01";
             XNamespace awr = "http://fsrar.ru/WEGAIS/ActWriteOffShop_v2";
