@@ -150,7 +150,14 @@ namespace Egais_Master.Tests
             Утм?.Stop();
             Утм = null;
             if (Главная != null)
-                UI(() => { Главная.timer1.Stop(); Главная.Dispose(); });
+                UI(() =>
+                {
+                    // Окна прошлого теста закрываются, чтобы их таймеры и FunctionList не мешали.
+                    foreach (Form окно in Application.OpenForms.Cast<Form>().Where(x => x != окно_потока && x != Главная).ToList())
+                        окно.Close();
+                    Главная.timer1.Stop();
+                    Главная.Dispose();
+                });
             Главная = null;
         }
 
