@@ -1274,7 +1274,7 @@ namespace Egais_Master
         /// <summary>
         /// Записывает документ в Documents под именем name вместо прежнего.
         /// </summary>
-        public static void Сохранить_документ(string name, string xml, string outxml, string keyxml, string other = null)
+        public static void Сохранить_документ(string name, string xml, string outxml, string keyxml)
         {
             lock (Data.БДЛокер)
             {
@@ -1284,12 +1284,11 @@ namespace Egais_Master
                     SQLiteCommand sqLiteCommand = new SQLiteCommand { Connection = sqLiteConnection, CommandText = "DELETE FROM Documents WHERE name = @name" };
                     sqLiteCommand.Parameters.AddWithValue("@name", name);
                     sqLiteCommand.ExecuteNonQuery();
-                    sqLiteCommand.CommandText = "INSERT INTO Documents (name, date, xml, outxml, keyxml, other) VALUES (@name, @date, @xml, @outxml, @keyxml, @other)";
+                    sqLiteCommand.CommandText = "INSERT INTO Documents (name, date, xml, outxml, keyxml) VALUES (@name, @date, @xml, @outxml, @keyxml)";
                     sqLiteCommand.Parameters.AddWithValue("@date", DateTime.Now.ToString());
                     sqLiteCommand.Parameters.AddWithValue("@xml", xml);
                     sqLiteCommand.Parameters.AddWithValue("@outxml", outxml);
                     sqLiteCommand.Parameters.AddWithValue("@keyxml", keyxml);
-                    sqLiteCommand.Parameters.AddWithValue("@other", other);
                     sqLiteCommand.ExecuteNonQuery();
                 }
             }
