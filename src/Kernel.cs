@@ -1201,7 +1201,14 @@ namespace Egais_Master
             }
             while (File.Exists(Application.StartupPath + "\\output\\" + str + ".txt"));
             Kernel.WriteBD(Application.StartupPath + "\\output\\" + str + ".txt", result_otv);
-            System.Diagnostics.Process.Start(Application.StartupPath + "\\output\\" + str + ".txt");
+            try
+            {
+                System.Diagnostics.Process.Start(Application.StartupPath + "\\output\\" + str + ".txt");
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // Нечем открыть файл (Mono): копия ответа остается в output, работа продолжается.
+            }
         }
 
         public static string GetFunctional()

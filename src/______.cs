@@ -174,8 +174,16 @@ namespace Egais_Master
                 // executable. Each run overwrites the previous letter.
                 Kernel.WriteBD($@"{Application.StartupPath}\xml_zapros\Письмо_заблокированные.html", htmlBuilder.ToString());
                 // The file is opened with its registered default program, normally a browser. This
-                // assumes the write above succeeded and the xml_zapros folder exists.
-                Process.Start($@"{Application.StartupPath}\xml_zapros\Письмо_заблокированные.html");
+                // assumes the write above succeeded and the xml_zapros folder exists. Where no
+                // program opens it (Mono), the user is told the file's path.
+                try
+                {
+                    Process.Start($@"{Application.StartupPath}\xml_zapros\Письмо_заблокированные.html");
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    MessageBox.Show($@"Письмо записано, но открыть его нечем: {Application.StartupPath}\xml_zapros\Письмо_заблокированные.html");
+                }
 
             }
             else
@@ -287,7 +295,14 @@ namespace Egais_Master
                 // not overwrite each other. Repeated runs of this letter still overwrite its own
                 // file.
                 Kernel.WriteBD($@"{Application.StartupPath}\xml_zapros\Письмо_расхождение1го3.html", htmlBuilder.ToString());
-                Process.Start($@"{Application.StartupPath}\xml_zapros\Письмо_расхождение1го3.html");
+                try
+                {
+                    Process.Start($@"{Application.StartupPath}\xml_zapros\Письмо_расхождение1го3.html");
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    MessageBox.Show($@"Письмо записано, но открыть его нечем: {Application.StartupPath}\xml_zapros\Письмо_расхождение1го3.html");
+                }
             }
             else
             {
