@@ -110,6 +110,11 @@ namespace Egais_Master
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
+            if (!File.Exists(textBox1.Text))
+            {
+                MessageBox.Show("Файл не найден: " + textBox1.Text);
+                return;
+            }
             positions = new List<positia>();
             пропущено_строк = 0;
             foreach (string строка in File.ReadAllLines(textBox1.Text))

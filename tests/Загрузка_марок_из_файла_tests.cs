@@ -27,14 +27,18 @@ namespace Egais_Master.Tests
             {
                 Загрузка_марок_из_файла окно = new Загрузка_марок_из_файла();
                 окно.Show(Среда.Главная);
-                ((TextBox)окно.GetType().GetField("textBox1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(окно)).Text = файл;
+                TextBox путь = (TextBox)окно.GetType().GetField("textBox1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(окно);
+                Нажать(окно, "button2_Click");
+                путь.Text = файл + ".нет";
+                Нажать(окно, "button2_Click");
+                путь.Text = файл;
                 Нажать(окно, "button2_Click");
                 Нажать(окно, "button3_Click");
                 Нажать(окно, "button3_Click");
                 окно.Close();
             });
-            Среда.Ждать(() => Среда.Сообщения.Count == 2);
-            Assert.Equal(new[] { "Добавлено марок: 2, пропущено: 1", "Добавлено марок: 0, пропущено: 3" }, Среда.Сообщения);
+            Среда.Ждать(() => Среда.Сообщения.Count == 4);
+            Assert.Equal(new[] { "Файл не найден: ", "Файл не найден: " + файл + ".нет", "Добавлено марок: 2, пропущено: 1", "Добавлено марок: 0, пропущено: 3" }, Среда.Сообщения);
             Assert.Equal(2, Среда.Строки("SELECT марка FROM Marki WHERE списано = '0' AND Источник = '1С'").Count);
 
             Остатки1го остатки = new Остатки1го();
