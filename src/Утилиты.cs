@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 
 namespace Egais_Master
 {
@@ -109,7 +110,7 @@ namespace Egais_Master
                         {
                             id_строк.Add(Convert.ToInt64(r["id"]));
                             if (вид == 2)
-                                positions.Add(new positia_история(r["Статус"].ToString(), r["Справка2"].ToString(), r["История_движения"].ToString()));
+                                positions.Add(new positia_история(r["Статус"].ToString(), r["Справка2"].ToString(), Шаги_истории(r["История_движения"].ToString())));
                             else
                                 positions.Add(new positia(r["Статус"].ToString(), r["ФСРАР_ID"].ToString(), r["ИНН"].ToString(), r["КПП"].ToString(), r["НаименованиеПолное"].ToString(), r["НаименованиеКороткое"].ToString(), r["Страна"].ToString(), r["Регион"].ToString(), r["Адрес"].ToString()));
                         }
@@ -117,6 +118,17 @@ namespace Egais_Master
                 }
             }
             Обновление_Списка();
+        }
+
+        /// <summary>
+        /// История движения одной строкой: по каждому шагу ответа дата, операция, количество и документ.
+        /// </summary>
+        private static string Шаги_истории(string ответ)
+        {
+            if (ответ == "") return "";
+            string[] поля = { "OperDate", "OperationB", "Quantity", "DocType", "DocId" };
+            return string.Join("; ", XDocument.Parse(ответ).Descendants().Where(x => x.Name.LocalName == "step")
+                .Select(шаг => string.Join(" ", поля.Select(поле => шаг.Elements().FirstOrDefault(x => x.Name.LocalName == поле)?.Value))));
         }
 
         /// <summary>

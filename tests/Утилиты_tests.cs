@@ -85,6 +85,9 @@ namespace Egais_Master.Tests
             Assert.Equal("FB-000000100001", строка[0]);
             Assert.Equal("[ФИНАЛ] История получена", строка[1]);
             Assert.Contains("WOF-0000000101", строка[2]);
+            Нажать(окно, "button5_Click");
+            Assert.Equal("2024-01-15T10:00:00 Приход по ТТН 5 WayBill_v4 TTN-0123450901; 2024-02-01T12:30:00 Списание 2 ActWriteOff_v3 WOF-0000000101",
+                Среда.UI(() => Поле<ListView>(окно, "listView1").Items[0].SubItems[3].Text));
         }
 
         [Fact]
@@ -119,7 +122,10 @@ namespace Egais_Master.Tests
             string файл = Path.Combine(Application.StartupPath, "xml_zapros", "Письмо_заблокированные.html");
             File.Delete(файл);
             Утилиты окно = Открыть();
-            Письмо(окно, "button2_Click");
+            Среда.Сообщения.Clear();
+            Нажать(окно, "button2_Click");
+            // Под Mono письмо открыть нечем: сообщение называет его файл.
+            Assert.All(Среда.Сообщения, x => Assert.EndsWith("Письмо_заблокированные.html", x));
             string письмо = File.ReadAllText(файл);
             Assert.Contains("<td>FB-000000100006</td>", письмо);
             Assert.Contains("<td>Продукция ограничена</td>", письмо);
@@ -135,21 +141,10 @@ namespace Egais_Master.Tests
             string файл = Path.Combine(Application.StartupPath, "xml_zapros", "Письмо_расхождение1го3.html");
             File.Delete(файл);
             Утилиты окно = Открыть();
-            Письмо(окно, "button3_Click");
+            Нажать(окно, "button3_Click");
             string письмо = File.ReadAllText(файл);
             Assert.Contains("<td>FB-000000100001</td>", письмо);
             Assert.DoesNotContain("FB-000000100006", письмо);
-        }
-
-        /// <summary>
-        /// Кнопка письма. Mono (Debian, 6.8) не открывает файл без права исполнения через
-        /// Process.Start (Win32Exception "Access denied", xdg-open не пробует): файл к этому
-        /// моменту уже записан, его и проверяют.
-        /// </summary>
-        private static void Письмо(Утилиты окно, string обработчик)
-        {
-            try { Нажать(окно, обработчик); }
-            catch (Exception e) when (e.Message.Contains("Win32Exception") && e.Message.Contains("Process.Start")) { }
         }
 
         private static void Выполнить(string sql)
