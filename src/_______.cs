@@ -317,11 +317,18 @@ namespace Egais_Master
                     return;
                 }
 
-                // LoadXml throws on text that is not XML. Only null or empty replies are filtered
-                // out above.
+                // A reply that is not XML (an error page) ends the pass like an empty one.
                 XmlDocument doc = new XmlDocument();
                 //загружаем ответ УТМ как XML
-                doc.LoadXml(texter);
+                try
+                {
+                    doc.LoadXml(texter);
+                }
+                catch (XmlException)
+                {
+                    this.Invoke((MethodInvoker)delegate { timer1.Start(); });
+                    return;
+                }
                 //Переменные
                 string Ответ00;
                 string ID2;
@@ -378,7 +385,7 @@ namespace Egais_Master
                             // (outxml), 2 the body, 3 the key, and 4 the request ID used to find
                             // the journal row. GetString does not accept NULL, so columns 1–4 must
                             // hold text. Only the first row for the key is read.
-                            SQLiteDataReader DataReader01 = myCommand01.ExecuteReader();
+                            using (SQLiteDataReader DataReader01 = myCommand01.ExecuteReader())
                             //если найден только один необратботанный запуск - выполняем его
                             if (DataReader01.Read())
                             {
@@ -410,6 +417,9 @@ namespace Egais_Master
                     {
                         // Ответ is the document fetched from the url, and Ответ00 is the url.
                         string Ответ = Kernel.SendRequest(Ответ00, true);
+                        // A failed fetch gives "": the Out row and the module reply stay for the
+                        // next pass.
+                        if (Ответ == "") continue;
                         // Lowered copy, so that a phrase can match whatever the capitalisation of
                         // its first word.
                         string ОтветНижнийРег = Ответ.ToLower();
@@ -3375,7 +3385,7 @@ namespace Egais_Master
                                 // same type is returned. The key column is not read here.
                                 SQLiteCommand myCommand01 = new SQLiteCommand { CommandText = "SELECT * FROM Out WHERE registrator = @registrator", Connection = connect };
                                 myCommand01.Parameters.AddWithValue("@registrator", Запрос);
-                                SQLiteDataReader DataReader01 = myCommand01.ExecuteReader();
+                                using (SQLiteDataReader DataReader01 = myCommand01.ExecuteReader())
                                 //если найден только один необратботанный запуск - выполняем его
                                 if (DataReader01.Read())
                                 {
@@ -3397,6 +3407,7 @@ namespace Egais_Master
                         if (RowID != "")
                         {
                             string Ответ = Kernel.SendRequest(url_адресс, true);
+                            if (Ответ == "") continue;
                             string ОтветНижнийРег = Ответ.ToLower();
                             if (outxml == "ReplyRests")
                             {
@@ -3454,9 +3465,8 @@ namespace Egais_Master
                     }
                 }
 
-                // This is the second and last place where the timer restarts. It is reached only
-                // when both loops finish normally. The timer stays stopped for as long as a pass
-                // runs, however long the HTTP calls take.
+                // Here the timer restarts when both loops finish normally. The timer stays
+                // stopped for as long as a pass runs, however long the HTTP calls take.
                 this.Invoke((MethodInvoker)delegate
                 {
                     //Обработка закончена UI обновлен, запуск таймера
