@@ -176,8 +176,8 @@ namespace Egais_Master
 
         /// <summary>
         /// Only the first matching row is used. If there is none, the fields and positions stay as
-        /// they were. Loading runs under Data.БДЛокер, so the XML parse also happens while the lock
-        /// is held.
+        /// they were; a row with an empty reply is not parsed. Loading runs under Data.БДЛокер, so
+        /// the XML parse also happens while the lock is held.
         /// </summary>
         public void Загрузить_из_БД(string название_документа_БД = "ReplyRests")
         {
@@ -197,7 +197,8 @@ namespace Egais_Master
                                 бд_исходящий_XML = читатель["outxml"]?.ToString();
                                 бд_ключ_запроса = читатель["keyxml"]?.ToString();
                                 бд_входящий_XML = читатель["xml"]?.ToString();
-                                Загрузить_из_XML("");
+                                if (бд_входящий_XML != "")
+                                    Загрузить_из_XML("");
                             }
                         }
                     }

@@ -135,8 +135,8 @@ namespace Egais_Master
 
                     SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader();
 
-                    // Only the first matching row is read. With no row the fields stay as they
-                    // were and nothing is parsed.
+                    // Only the first matching row is read. With no row, or a row whose reply is
+                    // still empty, nothing is parsed.
                     if (sQLiteDataReader.Read())
                     {
                         бд_дата_запроса = sQLiteDataReader["date"].ToString();
@@ -144,7 +144,7 @@ namespace Egais_Master
                         бд_ключ_запроса = sQLiteDataReader["keyxml"].ToString();
                         бд_входящий_XML = sQLiteDataReader["xml"].ToString();
                         
-                        ответ_есть = true;
+                        ответ_есть = бд_входящий_XML != "";
                     }
                     sQLiteDataReader.Close();
                 }
