@@ -560,8 +560,8 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryClients_v2.xml", str);
-                            string id = Kernel.OUT_UTM_BD("xml_zapros/QueryClients_v2.xml", "opt/in/QueryClients_v2", "Get_org_inn");
+                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryClients_v2_inn.xml", str);
+                            string id = Kernel.OUT_UTM_BD("xml_zapros/QueryClients_v2_inn.xml", "opt/in/QueryClients_v2", "Get_org_inn");
                             lock (Data.БДЛокер)
                             {
                                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
@@ -713,8 +713,8 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\TransferToShop.xml", str);
-                            string id = Kernel.OUT_UTM_BD("xml_zapros/TransferToShop.xml", "opt/in/TransferToShop", "PerenosReg2Mass_Table");
+                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\TransferToShop_Mass.xml", str);
+                            string id = Kernel.OUT_UTM_BD("xml_zapros/TransferToShop_Mass.xml", "opt/in/TransferToShop", "PerenosReg2Mass_Table");
                             lock (Data.БДЛокер)
                             {
                                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
@@ -866,8 +866,8 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\ActWriteOffShop_v2.xml", str);
-                            string id = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOffShop_v2.xml", "opt/in/ActWriteOffShop_v2", "Peresort");
+                            Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\ActWriteOffShop_v2_Peresort.xml", str);
+                            string id = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOffShop_v2_Peresort.xml", "opt/in/ActWriteOffShop_v2", "Peresort");
                             lock (Data.БДЛокер)
                             {
                                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
