@@ -24,9 +24,11 @@ namespace Egais_Master
                 {
                     try
                     {
-                        StreamWriter streamWriter = new StreamWriter((Stream) new FileStream(put, FileMode.Create, FileAccess.Write, FileShare.Read));
-                        streamWriter.Write(text);
-                        streamWriter.Close();
+                        using (StreamWriter streamWriter = new StreamWriter((Stream) new FileStream(put, FileMode.Create, FileAccess.Write, FileShare.Read)))
+                        {
+                            streamWriter.Write(text);
+                            streamWriter.Close();
+                        }
                         flag = 101;
                     }
                     catch (Exception ex)

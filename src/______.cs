@@ -161,12 +161,9 @@ namespace Egais_Master
                     htmlBuilder.AppendLine("<div style='color: red; font-weight: bold;'>");
                     htmlBuilder.AppendLine($"<p>Количество позиций: {позиции_в_расхождения_сф.Count()}</p>");
                     htmlBuilder.AppendLine("</div>");
-                    // The closing request to write off the stock sits inside the second-register
-                    // block. When only first-register positions are blocked, the letter ends
-                    // without this sentence.
-                    htmlBuilder.AppendLine("<p style='font-size: 18px;'>Просим Вас списать данную алкогольную продукцию с остатков организации " + "" + Организация_Информация.Имя + "</p>");
 
                 }
+                htmlBuilder.AppendLine("<p style='font-size: 18px;'>Просим Вас списать данную алкогольную продукцию с остатков организации " + "" + Организация_Информация.Имя + "</p>");
                 htmlBuilder.AppendLine("</body>");
                 htmlBuilder.AppendLine("</html>");
 

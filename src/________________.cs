@@ -44,24 +44,25 @@ namespace Egais_Master
                 {
                    
                     conn.Open();
-                    SQLiteDataReader sqlR =
-                        new SQLiteCommand { Connection = conn, CommandText = "SELECT id,registrator ,key FROM Out" }.ExecuteReader();
-
-                    positions = new List<positia>();
-                    while (sqlR.Read())
+                    using (SQLiteDataReader sqlR =
+                        new SQLiteCommand { Connection = conn, CommandText = "SELECT id,registrator ,key FROM Out" }.ExecuteReader())
                     {
-                        // The integer id is kept as text; a NULL registrator or key makes
-                        // GetString throw.
-                        string id = sqlR.GetInt32(0).ToString();
-                        string регистратор = sqlR.GetString(1);
-                        string ключ = sqlR.GetString(2);
+                        positions = new List<positia>();
+                        while (sqlR.Read())
+                        {
+                            // The integer id is kept as text; a NULL registrator or key makes
+                            // GetString throw.
+                            string id = sqlR.GetInt32(0).ToString();
+                            string регистратор = sqlR.GetString(1);
+                            string ключ = sqlR.GetString(2);
 
-                        positia pos = new positia(id, регистратор, ключ);
-                        positions.Add(pos);
+                            positia pos = new positia(id, регистратор, ключ);
+                            positions.Add(pos);
 
-                        i = i + 1;
+                            i = i + 1;
+                        }
+                        sqlR.Close();
                     }
-                    sqlR.Close();
                     label2.Text = @"Количество исходящих пакетов: " + i;
                     FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
 
