@@ -337,8 +337,6 @@ namespace Egais_Master
                 string keyxml;
                 string ID;
                 string RowID;
-                object Locker;
-                bool LockTaken;
                 //Внутренний цикл проверки ответов УТМ
                 foreach (XmlNode node in doc.SelectNodes("//url[@replyId]"))
                 {
@@ -366,16 +364,11 @@ namespace Egais_Master
                     keyxml = "";
                     ID = "";
 
-                    // All database work in this file is serialised through Data.БДЛокер.
-                    // Monitor.Enter with ref LockTaken, paired with an Exit only when LockTaken is
-                    // true, releases the lock even if Open or a query throws. Each block opens and
+                    // All database work in this file is serialised through Data.БДЛокер. The
+                    // lock is released even if Open or a query throws. Each block opens and
                     // disposes its own connection.
-                    Locker = Data.БДЛокер;
-
-                    LockTaken = false;
-                    try
+                    lock (Data.БДЛокер)
                     {
-                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                         {
                             connect.Open();
@@ -398,10 +391,6 @@ namespace Egais_Master
                             }
                         }
 
-                    }
-                    finally
-                    {
-                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                     }
 
                     // The DB lock is released before SendRequest, so the HTTP call to the module
@@ -432,12 +421,9 @@ namespace Egais_Master
                             // after it returns.
                             Неотработанные_ТТН NA_TTN = new Неотработанные_ТТН();
                             NA_TTN.load_XML(Ответ, bodyxml, keyxml, true);
-                            Locker = Data.БДЛокер;
 
-                            LockTaken = false;
-                            try
+                            lock (Data.БДЛокер)
                             {
-                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                 {
                                     connect.Open();
@@ -447,10 +433,6 @@ namespace Egais_Master
                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                     cmd3.ExecuteNonQuery();
                                 }
-                            }
-                            finally
-                            {
-                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                             }
 
                             Kernel.DelUTM(Ответ00);
@@ -462,12 +444,8 @@ namespace Egais_Master
                             Остатки1гоРегистра Ost1 = new Остатки1гоРегистра();
                             Ost1.load_XML(Ответ, bodyxml, keyxml, true);
 
-                            Locker = Data.БДЛокер;
-
-                            LockTaken = false;
-                            try
+                            lock (Data.БДЛокер)
                             {
-                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                 {
                                     connect.Open();
@@ -475,10 +453,6 @@ namespace Egais_Master
                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                     cmd3.ExecuteNonQuery();
                                 }
-                            }
-                            finally
-                            {
-                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                             }
 
                             Kernel.DelUTM(Ответ00);
@@ -489,12 +463,9 @@ namespace Egais_Master
                             // of parse, then delete.
                             var Ost1 = new Egais_Master.Остатки1гоРегистра();
                             Ost1.load_short_XML(Ответ, bodyxml, keyxml, true);
-                            Locker = Data.БДЛокер;
 
-                            LockTaken = false;
-                            try
+                            lock (Data.БДЛокер)
                             {
-                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                 {
                                     connect.Open();
@@ -502,10 +473,6 @@ namespace Egais_Master
                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                     cmd3.ExecuteNonQuery();
                                 }
-                            }
-                            finally
-                            {
-                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                             }
 
                             Kernel.DelUTM(Ответ00);
@@ -515,12 +482,9 @@ namespace Egais_Master
                             // Second-register counterpart of the short reply.
                             var Ost2 = new Egais_Master.Остатки2гоРегистра();
                             Ost2.load_short_XML(Ответ, bodyxml, keyxml, true);
-                            Locker = Data.БДЛокер;
 
-                            LockTaken = false;
-                            try
+                            lock (Data.БДЛокер)
                             {
-                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                 {
                                     connect.Open();
@@ -528,10 +492,6 @@ namespace Egais_Master
                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                     cmd3.ExecuteNonQuery();
                                 }
-                            }
-                            finally
-                            {
-                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                             }
 
                             Kernel.DelUTM(Ответ00);
@@ -542,12 +502,9 @@ namespace Egais_Master
                             // reply are removed.
                             var Ost1 = new Egais_Master.Остатки2гоРегистра();
                             Ost1.load_XML(Ответ, bodyxml, keyxml, true);
-                            Locker = Data.БДЛокер;
 
-                            LockTaken = false;
-                            try
+                            lock (Data.БДЛокер)
                             {
-                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                 {
                                     connect.Open();
@@ -555,10 +512,6 @@ namespace Egais_Master
                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                     cmd3.ExecuteNonQuery();
                                 }
-                            }
-                            finally
-                            {
-                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                             }
 
                             Kernel.DelUTM(Ответ00);
@@ -579,12 +532,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -594,10 +543,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -621,12 +566,8 @@ namespace Egais_Master
                                         // its own; there is no transaction around them.
                                         string Результат_журнал = "[ФИНАЛ] Принята";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -654,10 +595,6 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
@@ -669,12 +606,9 @@ namespace Egais_Master
                                             // and the module reply.
                                             var s0 = new Egais_Master.Слепая_Приемка_ТТН();
                                             s0.Error_format(ID);
-                                            Locker = Data.БДЛокер;
 
-                                            LockTaken = false;
-                                            try
+                                            lock (Data.БДЛокер)
                                             {
-                                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                 {
                                                     connect.Open();
@@ -682,10 +616,6 @@ namespace Egais_Master
                                                     cmd3.Parameters.AddWithValue("@key", ID2);
                                                     cmd3.ExecuteNonQuery();
                                                 }
-                                            }
-                                            finally
-                                            {
-                                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                             }
 
                                             Kernel.DelUTM(Ответ00);
@@ -701,12 +631,8 @@ namespace Egais_Master
 
                                                 Результат_журнал = Результат_журнал + " Проверьте статус накладной на check1.fsrar.ru - скорей всего поставщик не принял расхождение! Свяжитесь с поставщиком!";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -719,10 +645,6 @@ namespace Egais_Master
                                                         cmd.Parameters.AddWithValue("@key", ID2);
                                                         cmd.ExecuteNonQuery();
                                                     }
-                                                }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                                 }
 
                                                 Kernel.DelUTM(Ответ00);
@@ -731,12 +653,8 @@ namespace Egais_Master
                                             {
                                                 string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -749,10 +667,6 @@ namespace Egais_Master
                                                         cmd.Parameters.AddWithValue("@key", ID2);
                                                         cmd.ExecuteNonQuery();
                                                     }
-                                                }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                                 }
 
                                                 // For an unknown reply, the status and the Out row
@@ -768,12 +682,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -781,10 +691,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -806,12 +712,8 @@ namespace Egais_Master
                                     // will be matched.
                                     string Результат_журнал = "[ФИНАЛ] ЕГАИС просит время на поиск ТТН - это может занять сутки, а может месяц. Либо воспользуйтесь слепой приемкой.";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -826,10 +728,6 @@ namespace Egais_Master
                                             Kernel.DelUTM(Ответ00);
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
                                 }
                                 else
                                 {
@@ -837,12 +735,8 @@ namespace Egais_Master
                                     {
                                         string Результат_журнал = "[ФИНАЛ] Получена на УТМ";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -857,21 +751,13 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
                                         string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -885,10 +771,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
 
                                         Kernel.PokasOtvetaUTM(Ответ);
                                         Kernel.DelUTM(Ответ00);
@@ -897,12 +779,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -910,10 +788,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -963,12 +837,8 @@ namespace Egais_Master
                                     Страна = Страна + "[" + ((quantityNode8 != null) ? quantityNode8.InnerText : null) + "]";
                                     string Результат_журнал = "[ФИНАЛ] Организация получена";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -989,10 +859,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.DelUTM(Ответ00);
                                 }
@@ -1000,12 +866,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1019,10 +881,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.PokasOtvetaUTM(Ответ);
                                     Kernel.DelUTM(Ответ00);
@@ -1030,12 +888,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -1043,10 +897,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -1062,12 +912,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ФИНАЛ] История получена";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1082,10 +928,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.DelUTM(Ответ00);
                                 }
@@ -1093,12 +935,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1112,10 +950,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.PokasOtvetaUTM(Ответ);
                                     Kernel.DelUTM(Ответ00);
@@ -1123,12 +957,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -1136,10 +966,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -1164,12 +990,8 @@ namespace Egais_Master
                                     // still gets the final status below.
                                     XmlNodeList nodes = tus.SelectNodes("//rc:Client", nsm);
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1227,10 +1049,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.DelUTM(Ответ00);
                                 }
@@ -1238,12 +1056,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1257,10 +1071,6 @@ namespace Egais_Master
                                             cmd.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.PokasOtvetaUTM(Ответ);
                                     Kernel.DelUTM(Ответ00);
@@ -1268,12 +1078,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -1281,10 +1087,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -1300,12 +1102,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1315,10 +1113,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -1332,12 +1126,8 @@ namespace Egais_Master
                                         // reply holding "проведен" anywhere ends here as done.
                                         string Результат_журнал = "[ФИНАЛ] Проведен";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -1351,10 +1141,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                                 Kernel.DelUTM(Ответ00);
                                             }
-                                        }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                         }
                                     }
                                     else
@@ -1370,12 +1156,8 @@ namespace Egais_Master
                                             // comment), the raw reply, and the operation name.
                                             string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Позиция заблокирована!";
 
-                                            Locker = Data.БДЛокер;
-
-                                            LockTaken = false;
-                                            try
+                                            lock (Data.БДЛокер)
                                             {
-                                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                 {
                                                     connect.Open();
@@ -1408,10 +1190,6 @@ namespace Egais_Master
                                                     cmd.ExecuteNonQuery();
                                                 }
                                             }
-                                            finally
-                                            {
-                                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                            }
 
                                             Kernel.PokasOtvetaUTM(Ответ);
                                             Kernel.DelUTM(Ответ00);
@@ -1423,12 +1201,8 @@ namespace Egais_Master
                                             {
                                                 string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -1442,10 +1216,6 @@ namespace Egais_Master
                                                         cmd.ExecuteNonQuery();
                                                         Kernel.DelUTM(Ответ00);
                                                     }
-                                                }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                                 }
                                             }
                                             else
@@ -1464,12 +1234,8 @@ namespace Egais_Master
                                                     // справка.
                                                     string Результат_журнал = "[ФИНАЛ] Не подходит по количеству";
 
-                                                    Locker = Data.БДЛокер;
-
-                                                    LockTaken = false;
-                                                    try
+                                                    lock (Data.БДЛокер)
                                                     {
-                                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                         {
                                                             connect.Open();
@@ -1494,10 +1260,6 @@ namespace Egais_Master
                                                             Kernel.DelUTM(Ответ00);
                                                         }
                                                     }
-                                                    finally
-                                                    {
-                                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                    }
                                                 }
                                                 else
                                                 {
@@ -1510,12 +1272,8 @@ namespace Egais_Master
                                                         // SpravkaB row each time.
                                                         string Результат_журнал = "[ФИНАЛ] Поштучный порядок";
 
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -1540,22 +1298,14 @@ namespace Egais_Master
                                                                 Kernel.DelUTM(Ответ00);
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
                                                     }
                                                     else
                                                     {
                                                         //неизвестный ответ
                                                         string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -1569,10 +1319,6 @@ namespace Egais_Master
                                                                 cmd.ExecuteNonQuery();
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
 
                                                         Kernel.PokasOtvetaUTM(Ответ);
                                                         Kernel.DelUTM(Ответ00);
@@ -1585,12 +1331,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -1598,10 +1340,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -1618,12 +1356,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1633,10 +1367,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -1648,12 +1378,8 @@ namespace Egais_Master
                                     {
                                         string Результат_журнал = "[ФИНАЛ] Проведен";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -1668,10 +1394,6 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
@@ -1683,12 +1405,8 @@ namespace Egais_Master
                                             // справка2 of the blocked position instead.
                                             string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Одна из позиций заблокирована! Попробуйте удалить ее справку 2";
 
-                                            Locker = Data.БДЛокер;
-
-                                            LockTaken = false;
-                                            try
+                                            lock (Data.БДЛокер)
                                             {
-                                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                 {
                                                     connect.Open();
@@ -1702,10 +1420,6 @@ namespace Egais_Master
                                                     cmd.ExecuteNonQuery();
                                                 }
                                             }
-                                            finally
-                                            {
-                                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                            }
 
                                             Kernel.PokasOtvetaUTM(Ответ);
                                             Kernel.DelUTM(Ответ00);
@@ -1717,12 +1431,8 @@ namespace Egais_Master
                                             {
                                                 string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -1737,10 +1447,6 @@ namespace Egais_Master
                                                         Kernel.DelUTM(Ответ00);
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
                                             }
                                             else
                                             {
@@ -1751,12 +1457,8 @@ namespace Egais_Master
                                                     // sets the status; SpravkaB is left as it is.
                                                     string Результат_журнал = "[ФИНАЛ] Не подходит по количеству";
 
-                                                    Locker = Data.БДЛокер;
-
-                                                    LockTaken = false;
-                                                    try
+                                                    lock (Data.БДЛокер)
                                                     {
-                                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                         {
                                                             connect.Open();
@@ -1771,10 +1473,6 @@ namespace Egais_Master
                                                             Kernel.DelUTM(Ответ00);
                                                         }
                                                     }
-                                                    finally
-                                                    {
-                                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                    }
                                                 }
                                                 else
                                                 {
@@ -1783,12 +1481,8 @@ namespace Egais_Master
                                                     {
                                                         string Результат_журнал = "[ФИНАЛ] Поштучный порядок";
 
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -1803,22 +1497,14 @@ namespace Egais_Master
                                                                 Kernel.DelUTM(Ответ00);
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
                                                     }
                                                     else
                                                     {
                                                         //неизвестный ответ
                                                         string Результат_журнал = "[ФИНАЛ][ПОКАЗ ОТВЕТА] Неизвестный ответ - разберитесь в ситуации вручную!";
 
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -1832,10 +1518,6 @@ namespace Egais_Master
                                                                 cmd.ExecuteNonQuery();
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
 
                                                         Kernel.PokasOtvetaUTM(Ответ);
                                                         Kernel.DelUTM(Ответ00);
@@ -1848,12 +1530,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -1861,10 +1539,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -1881,12 +1555,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -1896,10 +1566,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -1915,12 +1581,8 @@ namespace Egais_Master
                                     {
                                         string Результат_журнал = "[ФИНАЛ] Ограничена или заблокирована " + Ответ;
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -1935,10 +1597,6 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
@@ -1948,12 +1606,8 @@ namespace Egais_Master
                                         {
                                             string Результат_журнал = "[ФИНАЛ] Ограничена или заблокирована " + Ответ;
 
-                                            Locker = Data.БДЛокер;
-
-                                            LockTaken = false;
-                                            try
+                                            lock (Data.БДЛокер)
                                             {
-                                                System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                 using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                 {
                                                     connect.Open();
@@ -1968,10 +1622,6 @@ namespace Egais_Master
                                                     Kernel.DelUTM(Ответ00);
                                                 }
                                             }
-                                            finally
-                                            {
-                                                if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                            }
                                         }
                                         else
                                         {
@@ -1982,12 +1632,8 @@ namespace Egais_Master
                                                 // in this write-off are deleted from Marki, so they
                                                 // have to be requested again, as the status tells
                                                 // the user.
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -2049,10 +1695,6 @@ namespace Egais_Master
                                                         Kernel.DelUTM(Ответ00);
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
                                             }
                                             else
                                             {
@@ -2067,12 +1709,8 @@ namespace Egais_Master
                                                     // lowered copy.
                                                     string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                    Locker = Data.БДЛокер;
-
-                                                    LockTaken = false;
-                                                    try
+                                                    lock (Data.БДЛокер)
                                                     {
-                                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                         {
                                                             connect.Open();
@@ -2087,10 +1725,6 @@ namespace Egais_Master
                                                             Kernel.DelUTM(Ответ00);
                                                         }
                                                     }
-                                                    finally
-                                                    {
-                                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                    }
                                                 }
                                                 else
                                                 {
@@ -2099,12 +1733,8 @@ namespace Egais_Master
                                                     // through to the unknown branch.
                                                     if (Ответ.IndexOf("проведен") != -1 & Ответ.IndexOf(">Accepted<") != -1)
                                                     {
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -2172,19 +1802,11 @@ namespace Egais_Master
                                                                 Kernel.DelUTM(Ответ00);
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
                                                     }
                                                     else
                                                     {
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -2202,10 +1824,6 @@ namespace Egais_Master
                                                                 cmd.ExecuteNonQuery();
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
 
                                                         Kernel.PokasOtvetaUTM(Ответ);
                                                         Kernel.DelUTM(Ответ00);
@@ -2218,12 +1836,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -2231,10 +1845,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -2251,12 +1861,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -2266,10 +1872,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -2281,12 +1883,8 @@ namespace Egais_Master
                                     // carry several marks.
                                     if (Ответ.IndexOf("по маркам успешно обработана") != -1)
                                     {
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -2342,10 +1940,6 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
@@ -2374,12 +1968,8 @@ namespace Egais_Master
                                                     // set, and the Out row and module reply are cleared.
                                                     string Результат_журнал = "[ФИНАЛ] Не зарегистрирован пересорт";
 
-                                                    Locker = Data.БДЛокер;
-
-                                                    LockTaken = false;
-                                                    try
+                                                    lock (Data.БДЛокер)
                                                     {
-                                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                         {
                                                             connect.Open();
@@ -2394,10 +1984,6 @@ namespace Egais_Master
                                                             Kernel.DelUTM(Ответ00);
                                                         }
                                                     }
-                                                    finally
-                                                    {
-                                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                    }
                                                 }
                                                 else
                                                 {
@@ -2407,12 +1993,8 @@ namespace Egais_Master
                                                     {
                                                         string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -2427,19 +2009,11 @@ namespace Egais_Master
                                                                 Kernel.DelUTM(Ответ00);
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
                                                     }
                                                     else
                                                     {
-                                                        Locker = Data.БДЛокер;
-
-                                                        LockTaken = false;
-                                                        try
+                                                        lock (Data.БДЛокер)
                                                         {
-                                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                             {
                                                                 connect.Open();
@@ -2454,10 +2028,6 @@ namespace Egais_Master
                                                                 cmd.ExecuteNonQuery();
                                                             }
                                                         }
-                                                        finally
-                                                        {
-                                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                        }
 
                                                         Kernel.PokasOtvetaUTM(Ответ);
                                                         Kernel.DelUTM(Ответ00);
@@ -2470,12 +2040,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -2483,10 +2049,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -2503,12 +2065,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -2518,10 +2076,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -2534,12 +2088,8 @@ namespace Egais_Master
                                         // reply holding "проведен" anywhere ends here as done.
                                         string Результат_журнал = "[ФИНАЛ] Проведен";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -2553,10 +2103,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                                 Kernel.DelUTM(Ответ00);
                                             }
-                                        }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                         }
                                     }
                                     else
@@ -2578,12 +2124,8 @@ namespace Egais_Master
                                                 // stock here.
                                                 string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -2598,19 +2140,11 @@ namespace Egais_Master
                                                         Kernel.DelUTM(Ответ00);
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
                                             }
                                             else
                                             {
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -2625,10 +2159,6 @@ namespace Egais_Master
                                                         cmd.ExecuteNonQuery();
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
 
                                                 Kernel.PokasOtvetaUTM(Ответ);
                                                 Kernel.DelUTM(Ответ00);
@@ -2639,12 +2169,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -2652,10 +2178,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -2672,12 +2194,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -2691,10 +2209,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -2710,12 +2224,8 @@ namespace Egais_Master
                                         Пересорт_2_регистр FormPere2 = new Пересорт_2_регистр();
                                         FormPere2.GeneratePost(Ответ, ID);
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -2726,10 +2236,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                                 Kernel.DelUTM(Ответ00);
                                             }
-                                        }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                         }
                                     }
                                     else
@@ -2746,12 +2252,8 @@ namespace Egais_Master
                                             {
                                                 string Результат_журнал = "[ФИНАЛ] Нет на остатках (необеспеченный расход)";
 
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -2766,19 +2268,11 @@ namespace Egais_Master
                                                         Kernel.DelUTM(Ответ00);
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
                                             }
                                             else
                                             {
-                                                Locker = Data.БДЛокер;
-
-                                                LockTaken = false;
-                                                try
+                                                lock (Data.БДЛокер)
                                                 {
-                                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                                     {
                                                         connect.Open();
@@ -2793,10 +2287,6 @@ namespace Egais_Master
                                                         cmd.ExecuteNonQuery();
                                                     }
                                                 }
-                                                finally
-                                                {
-                                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                                }
 
                                                 Kernel.PokasOtvetaUTM(Ответ);
                                                 Kernel.DelUTM(Ответ00);
@@ -2807,12 +2297,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -2820,10 +2306,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -2842,12 +2324,8 @@ namespace Egais_Master
                                 {
                                     string Результат_журнал = "[ОЖИДАЙТЕ] Обрабатывается ЕГАИС...";
 
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -2857,10 +2335,6 @@ namespace Egais_Master
                                             cmd.Parameters.AddWithValue("@regId", ID);
                                             cmd.ExecuteNonQuery();
                                         }
-                                    }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                     }
 
                                     Kernel.DelUTM(Ответ00);
@@ -2873,12 +2347,8 @@ namespace Egais_Master
                                         // are told apart.
                                         string Результат_журнал = "[ФИНАЛ] Проведен";
 
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -2893,19 +2363,11 @@ namespace Egais_Master
                                                 Kernel.DelUTM(Ответ00);
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -2920,10 +2382,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
 
                                         Kernel.PokasOtvetaUTM(Ответ);
                                         Kernel.DelUTM(Ответ00);
@@ -2932,12 +2390,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -2945,10 +2399,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -3003,12 +2453,8 @@ namespace Egais_Master
                                     if (МаркиМешок == "")
                                     {
                                         //если марок нет - то очень может быть с проблема А записи 1 регистра и 3 регистра
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -3086,20 +2532,12 @@ namespace Egais_Master
 
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
                                     else
                                     {
                                         //если марки есть
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -3194,10 +2632,6 @@ namespace Egais_Master
                                                 cmd4.ExecuteNonQuery();
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
                                     }
 
                                     // Reached after either sub-branch. The Out row was already
@@ -3209,12 +2643,8 @@ namespace Egais_Master
                                     // A rate-limit reply is final. The Out row is removed, and the
                                     // status asks the user to reset the document and request again
                                     // once the limit period has passed.
-                                    Locker = Data.БДЛокер;
-
-                                    LockTaken = false;
-                                    try
+                                    lock (Data.БДЛокер)
                                     {
-                                        System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                         using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                         {
                                             connect.Open();
@@ -3229,10 +2659,6 @@ namespace Egais_Master
                                             cmd4.ExecuteNonQuery();
                                         }
                                     }
-                                    finally
-                                    {
-                                        if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                    }
 
                                     Kernel.DelUTM(Ответ00);
                                 }
@@ -3244,12 +2670,8 @@ namespace Egais_Master
                                     // comment, the raw reply, and "Запрос марок" as the operation.
                                     if (Ответ.IndexOf("ограничена") != -1 | Ответ.IndexOf("нелегальном") != -1 | Ответ.IndexOf("Falcon Exception") != -1)
                                     {
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -3278,22 +2700,14 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
 
                                         Kernel.PokasOtvetaUTM(Ответ);
                                         Kernel.DelUTM(Ответ00);
                                     }
                                     else
                                     {
-                                        Locker = Data.БДЛокер;
-
-                                        LockTaken = false;
-                                        try
+                                        lock (Data.БДЛокер)
                                         {
-                                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                             {
                                                 connect.Open();
@@ -3308,10 +2722,6 @@ namespace Egais_Master
                                                 cmd.ExecuteNonQuery();
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                        }
 
                                         Kernel.PokasOtvetaUTM(Ответ);
                                         Kernel.DelUTM(Ответ00);
@@ -3320,12 +2730,8 @@ namespace Egais_Master
                             }
                             else
                             {
-                                Locker = Data.БДЛокер;
-
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -3333,10 +2739,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@key", ID2);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(Ответ00);
@@ -3371,12 +2773,8 @@ namespace Egais_Master
                         bodyxml = "";
                         keyxml = "";
 
-                        Locker = Data.БДЛокер;
-
-                        LockTaken = false;
-                        try
+                        lock (Data.БДЛокер)
                         {
-                            System.Threading.Monitor.Enter(Locker, ref LockTaken);
                             using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                             {
                                 connect.Open();
@@ -3397,10 +2795,6 @@ namespace Egais_Master
                                 }
                             }
                         }
-                        finally
-                        {
-                            if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                        }
 
                         // If a row was found but its outxml matches neither name, nothing is
                         // deleted and the url stays on the module.
@@ -3413,12 +2807,9 @@ namespace Egais_Master
                             {
                                 Остатки1гоРегистра Ost1 = new Остатки1гоРегистра();
                                 Ost1.load_XML(Ответ, bodyxml, keyxml, true);
-                                Locker = Data.БДЛокер;
 
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -3429,10 +2820,6 @@ namespace Egais_Master
                                         cmd3.ExecuteNonQuery();
                                     }
                                 }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
-                                }
 
                                 Kernel.DelUTM(url_адресс);
                             }
@@ -3440,12 +2827,9 @@ namespace Egais_Master
                             {
                                 var Ost1 = new Egais_Master.Остатки1гоРегистра();
                                 Ost1.load_short_XML(Ответ, bodyxml, keyxml, true);
-                                Locker = Data.БДЛокер;
 
-                                LockTaken = false;
-                                try
+                                lock (Data.БДЛокер)
                                 {
-                                    System.Threading.Monitor.Enter(Locker, ref LockTaken);
                                     using (SQLiteConnection connect = new SQLiteConnection(Data.ПодключениеКБД))
                                     {
                                         connect.Open();
@@ -3453,10 +2837,6 @@ namespace Egais_Master
                                         cmd3.Parameters.AddWithValue("@id", RowID);
                                         cmd3.ExecuteNonQuery();
                                     }
-                                }
-                                finally
-                                {
-                                    if (LockTaken) System.Threading.Monitor.Exit(Locker);
                                 }
 
                                 Kernel.DelUTM(url_адресс);
