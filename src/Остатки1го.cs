@@ -64,30 +64,30 @@ namespace Egais_Master
                 {
                     return node.SelectSingleNode(xpath, nsManager)?.InnerText ?? "";
                 }
-                double num = Convert.ToDouble(GetText("rst:Quantity").Replace(".", Data.Символ_разделитель_числа));
-                string INLrsts = "";
+                double количество = Convert.ToDouble(GetText("rst:Quantity").Replace(".", Data.Символ_разделитель_числа));
+                string справка1 = "";
                 if (Это_остатки_v1)
                 {
-                    INLrsts = GetText("rst:InformARegId");
+                    справка1 = GetText("rst:InformARegId");
                 }
                 else
                 {
-                    INLrsts = GetText("rst:InformF1RegId");
+                    справка1 = GetText("rst:InformF1RegId");
                 }
-                string supInnLicense = "";
+                string справка2 = "";
                 if (Это_остатки_v1)
                 {
-                    supInnLicense = GetText("rst:InformBRegId");
+                    справка2 = GetText("rst:InformBRegId");
                 }
                 else
                 {
-                    supInnLicense = GetText("rst:InformF2RegId");
+                    справка2 = GetText("rst:InformF2RegId");
                 }
                 string название = GetText("rst:Product/pref:FullName");
-                string alccodereg1 = GetText("rst:Product/pref:AlcCode");
+                string алкокод = GetText("rst:Product/pref:AlcCode");
                 string крепость = GetText("rst:Product/pref:AlcVolume");
-                string УникальныйКод = GetText("rst:Product/pref:ProductVCode");
-                string ТорговаяМарка = GetText("rst:Product/pref:Producer/*/oref:ShortName");
+                string кодвидапродукции = GetText("rst:Product/pref:ProductVCode");
+                string производитель = GetText("rst:Product/pref:Producer/*/oref:ShortName");
                 string Емкость = "-";
                 string единица = "";
                 if (Это_остатки_v1)
@@ -106,7 +106,7 @@ namespace Egais_Master
                 {
                     Емкость = GetText("rst:Product/pref:Capacity");
                 }
-                позиции_1го_рег.Add(new Позиция1гоРегистра(название, num, единица, alccodereg1, Емкость, крепость, УникальныйКод, INLrsts, supInnLicense, ТорговаяМарка));
+                позиции_1го_рег.Add(new Позиция1гоРегистра(название, количество, единица, алкокод, Емкость, крепость, кодвидапродукции, справка1, справка2, производитель));
             }
         }
 
@@ -419,7 +419,7 @@ namespace Egais_Master
                 {
                     for (int m = 0; m < позиции_1го_рег[i].Марки.Count; m++)
                     {
-                        // The copy constructor's handling of Марки is not shown, so each copy's
+                        // The copy constructor gives the copy a list of its own, and each copy's
                         // list is cleared and refilled with one stamp. If the copy shared the
                         // original's list, Clear would also empty the source while m is still
                         // indexing into it.
