@@ -435,26 +435,26 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            string registrator = "";
+                            string id = "";
                             if (str.IndexOf("WayBillAct_v4") != -1)
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\WayBillAct_v4.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v4.xml", "opt/in/WayBillAct_v4", "NoAnswerTTN_Hide_Table");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v4.xml", "opt/in/WayBillAct_v4", "NoAnswerTTN_Hide_Table");
                             }
                             else if (str.IndexOf("WayBillAct_v3") != -1)
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\WayBillAct_v3.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v3.xml", "opt/in/WayBillAct_v3", "NoAnswerTTN_Hide_Table");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v3.xml", "opt/in/WayBillAct_v3", "NoAnswerTTN_Hide_Table");
                             }
                             else if (str.IndexOf("WayBillAct_v2") != -1)
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\WayBillAct_v2.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v2.xml", "opt/in/WayBillAct_v2", "NoAnswerTTN_Hide_Table");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct_v2.xml", "opt/in/WayBillAct_v2", "NoAnswerTTN_Hide_Table");
                             }
                             else
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\WayBillAct.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct.xml", "opt/in/WayBillAct", "NoAnswerTTN_Hide_Table");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/WayBillAct.xml", "opt/in/WayBillAct", "NoAnswerTTN_Hide_Table");
                             }
                             lock (Data.БДЛокер)
                             {
@@ -464,7 +464,7 @@ namespace Egais_Master
                                     SQLiteCommand sqLiteCommand = new SQLiteCommand();
                                     sqLiteCommand.Connection = sqLiteConnection;
                                     sqLiteCommand.CommandText = "SELECT keyxml, key FROM Out WHERE id = @rowid";
-                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)registrator);
+                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)id);
                                     SQLiteDataReader sqLiteDataReader = sqLiteCommand.ExecuteReader();
                                     if (sqLiteDataReader.Read())
                                     {
@@ -634,16 +634,16 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            string registrator = "";
+                            string id = "";
                             if (str.IndexOf("QueryForm2History") != -1)
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryForm2History.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/QueryForm2History.xml", "opt/in/QueryForm2History", "Get_History_Form_2");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/QueryForm2History.xml", "opt/in/QueryForm2History", "Get_History_Form_2");
                             }
                             else
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\QueryHistoryFormB.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/QueryHistoryFormB.xml", "opt/in/QueryHistoryFormB", "Get_History_Form_2");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/QueryHistoryFormB.xml", "opt/in/QueryHistoryFormB", "Get_History_Form_2");
                             }
                             lock (Data.БДЛокер)
                             {
@@ -653,7 +653,7 @@ namespace Egais_Master
                                     SQLiteCommand sqLiteCommand = new SQLiteCommand();
                                     sqLiteCommand.Connection = sqLiteConnection;
                                     sqLiteCommand.CommandText = "SELECT keyxml, key FROM Out WHERE id = @rowid";
-                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)registrator);
+                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)id);
                                     SQLiteDataReader sqLiteDataReader = sqLiteCommand.ExecuteReader();
                                     if (sqLiteDataReader.Read())
                                     {
@@ -787,16 +787,16 @@ namespace Egais_Master
                         string str = zapros[index];
                         if (!(str == ""))
                         {
-                            string registrator = "";
+                            string id = "";
                             if (str.IndexOf("ActWriteOff_v3") != -1)
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\ActWriteOff_v3.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOff_v3.xml", "opt/in/ActWriteOff_v3", "ActWriteOff_reg1");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOff_v3.xml", "opt/in/ActWriteOff_v3", "ActWriteOff_reg1");
                             }
                             else
                             {
                                 Kernel.WriteBD(Application.StartupPath + "\\xml_zapros\\ActWriteOff_v4.xml", str);
-                                registrator = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOff_v4.xml", "opt/in/ActWriteOff_v4", "ActWriteOff_reg1");
+                                id = Kernel.OUT_UTM_BD("xml_zapros/ActWriteOff_v4.xml", "opt/in/ActWriteOff_v4", "ActWriteOff_reg1");
                             }
                             lock (Data.БДЛокер)
                             {
@@ -806,7 +806,7 @@ namespace Egais_Master
                                     SQLiteCommand sqLiteCommand = new SQLiteCommand();
                                     sqLiteCommand.Connection = sqLiteConnection;
                                     sqLiteCommand.CommandText = "SELECT keyxml, key FROM Out WHERE id = @rowid";
-                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)registrator);
+                                    sqLiteCommand.Parameters.AddWithValue("@rowid", (object)id);
                                     SQLiteDataReader sqLiteDataReader = sqLiteCommand.ExecuteReader();
                                     if (sqLiteDataReader.Read())
                                     {
@@ -1082,7 +1082,7 @@ namespace Egais_Master
             {
                 Otvet = "Ошибка УТМ: (ошибка выполнения запроса)" + ex.Message + " ответ УТМ " + str1;
             }
-            string key = "-1";
+            string id = "-1";
             lock (Data.БДЛокер)
             {
                 using (SQLiteConnection sqLiteConnection = new SQLiteConnection(Data.ПодключениеКБД))
@@ -1099,10 +1099,10 @@ namespace Egais_Master
                     sqLiteCommand.Parameters.AddWithValue("@key", (object)url1);
                     sqLiteCommand.ExecuteNonQuery();
                     sqLiteCommand.CommandText = "SELECT last_insert_rowid()";
-                    key = sqLiteCommand.ExecuteScalar().ToString();
+                    id = sqLiteCommand.ExecuteScalar().ToString();
                 }
             }
-            return key;
+            return id;
         }
 
         public static string SendUTMGetOtvet(string filename, string url)
@@ -1187,11 +1187,11 @@ namespace Egais_Master
 
         public static string ConvertUTF8toWindows(string result_otv)
         {
-            Encoding encoding = Encoding.GetEncoding("UTF-8");
-            Encoding utf = Encoding.GetEncoding("Windows-1251");
-            byte[] bytes = utf.GetBytes(result_otv);
-            byte[] numArray = Encoding.Convert(encoding, utf, bytes);
-            return utf.GetString(numArray);
+            Encoding utf8 = Encoding.GetEncoding("UTF-8");
+            Encoding windows1251 = Encoding.GetEncoding("Windows-1251");
+            byte[] bytes = windows1251.GetBytes(result_otv);
+            byte[] numArray = Encoding.Convert(utf8, windows1251, bytes);
+            return windows1251.GetString(numArray);
         }
 
         public static void PokasOtvetaUTM(string result_otv)
@@ -1400,8 +1400,8 @@ namespace Egais_Master
                             int num12 = str4.IndexOf("<rst:Quantity>") + "<rst:Quantity>".Length;
                             num2 = str4.IndexOf("<", num12);
                             string str10 = str4.Substring(num12, num2 - num12);
-                            string oldValue = str4.Replace("<rst:Quantity>" + str10, "<rst:Quantity>" + str9);
-                            stringBuilder.Append(oldValue);
+                            string updatedPosition = str4.Replace("<rst:Quantity>" + str10, "<rst:Quantity>" + str9);
+                            stringBuilder.Append(updatedPosition);
                             string str11 = asOtvetReq1Reg;
                             int num13 = num10 + str8.Length - startIndex1;
                             string str12 = str11.Remove(startIndex1, num13);
