@@ -27,12 +27,12 @@ namespace Egais_Master
             // Both filters are deferred LINQ queries over the loaded lists. Every Count() and the
             // foreach below re-run the predicate, so the lists must not change between the count
             // check and the table output, or the header count and the rows could disagree.
-            IEnumerable<Позиция1гоРегистра> позиции_в_расхождения = ОД.позиции_1го_рег.Where(x => x.Заблокирована == Перечисления_ошибок.Позиция_заблокирована.Да);
-            IEnumerable<Позиция2гоРегистра> позиции_в_расхождения_сф = ОДТ.позиции_2го_рег.Where(x => x.Заблокирована == Перечисления_ошибок.Позиция_заблокирована.Да);
+            IEnumerable<Позиция1гоРегистра> заблокированные_1го = ОД.позиции_1го_рег.Where(x => x.Заблокирована == Перечисления_ошибок.Позиция_заблокирована.Да);
+            IEnumerable<Позиция2гоРегистра> заблокированные_2го = ОДТ.позиции_2го_рег.Where(x => x.Заблокирована == Перечисления_ошибок.Позиция_заблокирована.Да);
 
             // One letter covers both registers. It is produced when either list is non-empty, and
             // each section below is emitted only if its own list has items.
-            if (позиции_в_расхождения.Count() + позиции_в_расхождения_сф.Count() > 0) 
+            if (заблокированные_1го.Count() + заблокированные_2го.Count() > 0) 
             {
                 
                 StringBuilder htmlBuilder = new StringBuilder();
@@ -75,7 +75,7 @@ namespace Egais_Master
                 string paragraph = @"<p style='font-size: 18px;'>Общество в связи с исключением обособленного подразделения из лицензии инициализировало мероприятия по списанию алкогольной и маркируемой продукции в системе ЕГАИС. В результате проведённых мероприятий были обнаружены заблокированные позиции; ниже приведён их список и причины блокировки.</p>";
                 htmlBuilder.AppendLine(paragraph);
                 
-                if (позиции_в_расхождения.Count() > 0)
+                if (заблокированные_1го.Count() > 0)
                 {
                     htmlBuilder.AppendLine("<hr/><h3>Заблокированные позиции 1го регистра</h3>");
                     htmlBuilder.AppendLine("<table>");
@@ -96,7 +96,7 @@ namespace Egais_Master
                     htmlBuilder.AppendLine("</thead>");
 
                     htmlBuilder.AppendLine("<tbody>");
-                    foreach (var item in позиции_в_расхождения)
+                    foreach (var item in заблокированные_1го)
                     {
                         htmlBuilder.AppendLine("<tr>");
                         // Each value is written through string interpolation, which uses the
@@ -118,12 +118,12 @@ namespace Egais_Master
                     htmlBuilder.AppendLine("</table>");
 
                     htmlBuilder.AppendLine("<div style='color: red; font-weight: bold;'>");
-                    htmlBuilder.AppendLine($"<p>Количество позиций: {позиции_в_расхождения.Count()}</p>");
+                    htmlBuilder.AppendLine($"<p>Количество позиций: {заблокированные_1го.Count()}</p>");
                     htmlBuilder.AppendLine("</div>");
 
 
                 }
-                if (позиции_в_расхождения_сф.Count() > 0)
+                if (заблокированные_2го.Count() > 0)
                 {
                     // The second-register table has no Справка 1 / Справка 2 columns, unlike the
                     // first-register table, so its header and row cells must stay matched at eight
@@ -143,7 +143,7 @@ namespace Egais_Master
                     htmlBuilder.AppendLine("</tr>");
                     htmlBuilder.AppendLine("</thead>");
                     htmlBuilder.AppendLine("<tbody>");
-                    foreach (var item in позиции_в_расхождения_сф)
+                    foreach (var item in заблокированные_2го)
                     {
                         htmlBuilder.AppendLine("<tr>");
                         htmlBuilder.AppendLine($"<td>{item.Имя}</td>");
@@ -159,7 +159,7 @@ namespace Egais_Master
                     htmlBuilder.AppendLine("</tbody>");
                     htmlBuilder.AppendLine("</table>");
                     htmlBuilder.AppendLine("<div style='color: red; font-weight: bold;'>");
-                    htmlBuilder.AppendLine($"<p>Количество позиций: {позиции_в_расхождения_сф.Count()}</p>");
+                    htmlBuilder.AppendLine($"<p>Количество позиций: {заблокированные_2го.Count()}</p>");
                     htmlBuilder.AppendLine("</div>");
 
                 }
