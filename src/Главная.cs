@@ -500,8 +500,8 @@ namespace Egais_Master
                         {
                             // Second-register full reply; parsed before its Out row and module
                             // reply are removed.
-                            var Ost1 = new Egais_Master.Остатки2гоРегистра();
-                            Ost1.load_XML(Ответ, bodyxml, keyxml, true);
+                            var Ost2 = new Остатки2гоРегистра();
+                            Ost2.load_XML(Ответ, bodyxml, keyxml, true);
 
                             lock (Data.БДЛокер)
                             {
@@ -552,13 +552,13 @@ namespace Egais_Master
                                     //Подтвеждение ТТН
                                     if (Ответ.IndexOf("подтверждена") != -1)
                                     {
-                                        // result stays empty when the reply is not a ticket. The
+                                        // НомерТТН stays empty when the reply is not a ticket. The
                                         // UPDATE by НомерTTN and the INSERT into TTN then both run
                                         // with an empty TTN number.
-                                        var result = "";
+                                        var НомерТТН = "";
 
                                         //вычленить ТТН
-                                        if (Тикет.XML_является_тикетом(Ответ) == true) { result = Тикет.Получить_RegID_тикета(Ответ); }
+                                        if (Тикет.XML_является_тикетом(Ответ) == true) { НомерТТН = Тикет.Получить_RegID_тикета(Ответ); }
 
                                         // A confirmed TTN is written to the TTN table with the
                                         // reply as xml and the Out row's body and key columns;
@@ -577,10 +577,10 @@ namespace Egais_Master
                                                 // ИдентификаторЗапроса.
                                                 cmd.CommandText = "UPDATE NoAnswerTTN_Hide_Table SET Статус = @result WHERE НомерTTN = @regId";
                                                 cmd.Parameters.AddWithValue("@result", Результат_журнал);
-                                                cmd.Parameters.AddWithValue("@regId", result);
+                                                cmd.Parameters.AddWithValue("@regId", НомерТТН);
                                                 cmd.ExecuteNonQuery();
                                                 cmd.CommandText = "INSERT INTO TTN (НомерTTN, xml, outxml, keyxml, Статус) VALUES (@НомерTTN, @xml, @outxml, @keyxml, @Статус)";
-                                                cmd.Parameters.AddWithValue("@НомерTTN", result);
+                                                cmd.Parameters.AddWithValue("@НомерTTN", НомерТТН);
                                                 cmd.Parameters.AddWithValue("@xml", Ответ);
                                                 cmd.Parameters.AddWithValue("@outxml", bodyxml);
                                                 cmd.Parameters.AddWithValue("@keyxml", keyxml);
@@ -1663,19 +1663,18 @@ namespace Egais_Master
                                                                 // Example: "A\r\nB\r\n" splits into "A", "B" and "",
                                                                 // and only A and B are processed.
                                                                 Марки_поиск = Марки_поиск.Replace("\r", "");
-                                                                string[] vplo = Марки_поиск.Split('\n');
 
-                                                                foreach (string Соус in vplo)
+                                                                foreach (string Марка in Марки_поиск.Split('\n'))
                                                                 {
-                                                                    if ((Соус != null))
+                                                                    if ((Марка != null))
                                                                     {
-                                                                        if ((Соус != ""))
+                                                                        if ((Марка != ""))
                                                                         {
                                                                             //обнуляем марки, для отправки отказа
-                                                                            if (Соус.Length > 0)
+                                                                            if (Марка.Length > 0)
                                                                             {
                                                                                 cmd.CommandText = "DELETE FROM Marki WHERE марка = @regId";
-                                                                                cmd.Parameters.AddWithValue("@regId", Соус);
+                                                                                cmd.Parameters.AddWithValue("@regId", Марка);
                                                                                 cmd.ExecuteNonQuery();
                                                                             }
                                                                         }
@@ -1761,21 +1760,20 @@ namespace Egais_Master
                                                                     if ((Марки_поиск != ""))
                                                                     {
                                                                         Марки_поиск = Марки_поиск.Replace("\r", "");
-                                                                        string[] vplo = Марки_поиск.Split('\n');
 
-                                                                        foreach (string Соус in vplo)
+                                                                        foreach (string Марка in Марки_поиск.Split('\n'))
                                                                         {
-                                                                            if ((Соус != null))
+                                                                            if ((Марка != null))
                                                                             {
-                                                                                if ((Соус != ""))
+                                                                                if ((Марка != ""))
                                                                                 {
-                                                                                    if (Соус.Length > 0)
+                                                                                    if (Марка.Length > 0)
                                                                                     {
                                                                                         // On success the marks stay in Marki and are flagged
                                                                                         // as written off with the act name; the catering
                                                                                         // branch above deletes them instead.
                                                                                         cmd.CommandText = "UPDATE Marki SET списано = 'Актом списания с 1 регистра' WHERE марка = @regId";
-                                                                                        cmd.Parameters.AddWithValue("@regId", Соус);
+                                                                                        cmd.Parameters.AddWithValue("@regId", Марка);
                                                                                         cmd.ExecuteNonQuery();
                                                                                     }
                                                                                 }
@@ -1909,18 +1907,17 @@ namespace Egais_Master
                                                     if ((Марки_поиск != ""))
                                                     {
                                                         Марки_поиск = Марки_поиск.Replace("\r", "");
-                                                        string[] vplo = Марки_поиск.Split('\n');
 
-                                                        foreach (string Соус in vplo)
+                                                        foreach (string Марка in Марки_поиск.Split('\n'))
                                                         {
-                                                            if ((Соус != null))
+                                                            if ((Марка != null))
                                                             {
-                                                                if ((Соус != ""))
+                                                                if ((Марка != ""))
                                                                 {
-                                                                    if (Соус.Length > 0)
+                                                                    if (Марка.Length > 0)
                                                                     {
                                                                         cmd.CommandText = "UPDATE Marki SET списано = 'Актом отвязки марок' WHERE марка = @regId";
-                                                                        cmd.Parameters.AddWithValue("@regId", Соус);
+                                                                        cmd.Parameters.AddWithValue("@regId", Марка);
                                                                         cmd.ExecuteNonQuery();
                                                                     }
                                                                 }
@@ -2884,8 +2881,8 @@ namespace Egais_Master
                 return;
             }
 
-            Переотправка_ТТН FormNerasobTtn = new Переотправка_ТТН();
-            FormNerasobTtn.Show(this);
+            Переотправка_ТТН FormPereotpravkaTtn = new Переотправка_ТТН();
+            FormPereotpravkaTtn.Show(this);
             lock_interface();
         }
         private void labelОстатки2го_регистра_Click(object sender, EventArgs e)
@@ -2927,8 +2924,8 @@ namespace Egais_Master
                 MessageBox.Show("Для выполнения операции необходимо соединение с УТМ");
                 return;
             }
-            Утилиты FormLastUpdate = new Утилиты();
-            FormLastUpdate.Show(this);
+            Утилиты FormUtility = new Утилиты();
+            FormUtility.Show(this);
             lock_interface();
         }
 
@@ -3014,8 +3011,8 @@ namespace Egais_Master
                 return;
             }
 
-            Справочники_интерфейс FormLoad1C = new Справочники_интерфейс();
-            FormLoad1C.Show(this);
+            Справочники_интерфейс FormSpravochniki = new Справочники_интерфейс();
+            FormSpravochniki.Show(this);
             lock_interface();
         }
 
@@ -3027,8 +3024,8 @@ namespace Egais_Master
                 return;
             }
 
-            Отвязка_марок FormLoad1C = new Отвязка_марок();
-            FormLoad1C.Show(this);
+            Отвязка_марок FormOtvyazka = new Отвязка_марок();
+            FormOtvyazka.Show(this);
             lock_interface();
         }
 
