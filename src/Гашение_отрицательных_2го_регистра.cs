@@ -30,7 +30,7 @@ namespace Egais_Master
         private Label label1;
 
         private const string К_переносу = "К переносу";
-        private const string Таблица = "CREATE TABLE IF NOT EXISTS PerenosReg2Mass_Table (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, Документ TEXT)";
+        private const string Создание_журнала = "CREATE TABLE IF NOT EXISTS PerenosReg2Mass_Table (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, Документ TEXT)";
 
         private List<positia> positions;
 
@@ -100,7 +100,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     using (SQLiteDataReader sqlR = new SQLiteCommand { Connection = conn, CommandText = "SELECT Статус, Документ FROM PerenosReg2Mass_Table ORDER BY НомерСтроки" }.ExecuteReader())
                     {
                         while (sqlR.Read())
@@ -120,7 +120,7 @@ namespace Egais_Master
 
         public void Обновление_Списка()
         {
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
             FunctionList.cache = null;
             FunctionList.cIdx = 0;
             listView1.VirtualListSize = positions.Count;
@@ -162,7 +162,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     new SQLiteCommand { Connection = conn, CommandText = "DELETE FROM PerenosReg2Mass_Table" }.ExecuteNonQuery();
                     SQLiteCommand cmd = new SQLiteCommand { Connection = conn, CommandText = "INSERT INTO PerenosReg2Mass_Table (НомерСтроки, ИдентификаторЗапроса, Статус, Документ) VALUES (0, '', '[ОТПРАВКА]', @Документ)" };
                     cmd.Parameters.AddWithValue("@Документ", документ);
@@ -181,7 +181,7 @@ namespace Egais_Master
         private void Гашение_отрицательных_2го_регистра_Shown(object sender, EventArgs e)
         {
             positions = new List<positia>();
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
 
             listView1.RetrieveVirtualItem += FunctionList.listView_RetrieveVirtualItem;
             listView1.CacheVirtualItems += FunctionList.listView_CacheVirtualItems;

@@ -59,7 +59,7 @@ namespace Egais_Master
             InitializeComponent();
         }
 
-        private const string Таблица = "CREATE TABLE IF NOT EXISTS PerenosReg2_Table (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, Справка2 TEXT, Алкокод TEXT, ОбъемноСортовая TEXT, Поштучная TEXT, Количество REAL)";
+        private const string Создание_журнала = "CREATE TABLE IF NOT EXISTS PerenosReg2_Table (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, ИдентификаторЗапроса TEXT, Статус TEXT, Справка2 TEXT, Алкокод TEXT, ОбъемноСортовая TEXT, Поштучная TEXT, Количество REAL)";
 
         /// <summary>
         /// TransferToShop: позиции (алкокод, справка 2, количество) из 1го регистра в торговый зал.
@@ -97,7 +97,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     using (SQLiteDataReader sqlR = new SQLiteCommand { Connection = conn, CommandText = "SELECT id, Справка2, Алкокод, Количество, ОбъемноСортовая, Поштучная, Статус FROM PerenosReg2_Table ORDER BY НомерСтроки" }.ExecuteReader())
                     {
                         while (sqlR.Read())
@@ -112,7 +112,7 @@ namespace Egais_Master
 
         public void Обновление_Списка()
         {
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
             FunctionList.cache = null;
             FunctionList.cIdx = 0;
             listView1.VirtualListSize = positions.Count;
@@ -128,7 +128,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     new SQLiteCommand { Connection = conn, CommandText = "DELETE FROM PerenosReg2_Table" }.ExecuteNonQuery();
                 }
             }
@@ -181,7 +181,7 @@ namespace Egais_Master
                     conn.Open();
                     using (SQLiteTransaction транзакция = conn.BeginTransaction())
                     {
-                        new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                        new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                         new SQLiteCommand { Connection = conn, CommandText = "DELETE FROM PerenosReg2_Table" }.ExecuteNonQuery();
                         for (int i = 0; i < остатки.позиции_1го_рег.Count; i++)
                         {
@@ -210,7 +210,7 @@ namespace Egais_Master
         private void ПереносВЛоб_Shown(object sender, EventArgs e)
         {
             positions = new List<positia>();
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
 
             listView1.RetrieveVirtualItem += FunctionList.listView_RetrieveVirtualItem;
             listView1.CacheVirtualItems += FunctionList.listView_CacheVirtualItems;

@@ -34,7 +34,7 @@ namespace Egais_Master
         private Button button2;
         private Button button3;
 
-        private const string Таблица = "CREATE TABLE IF NOT EXISTS Peresort (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, Запрос_списание TEXT, Статус_списание TEXT, Запрос_постановка TEXT, Статус_постановка TEXT, Алкокод_списание TEXT, Алкокод TEXT, Имя TEXT, Объем TEXT, Крепость TEXT, КодВидаПродукции TEXT, Производитель TEXT, Количество REAL)";
+        private const string Создание_журнала = "CREATE TABLE IF NOT EXISTS Peresort (id INTEGER PRIMARY KEY AUTOINCREMENT, НомерСтроки INTEGER, Запрос_списание TEXT, Статус_списание TEXT, Запрос_постановка TEXT, Статус_постановка TEXT, Алкокод_списание TEXT, Алкокод TEXT, Имя TEXT, Объем TEXT, Крепость TEXT, КодВидаПродукции TEXT, Производитель TEXT, Количество REAL)";
 
         private List<Позиция2гоРегистра> недостачи = new List<Позиция2гоРегистра>();
         private List<Позиция2гоРегистра> излишки = new List<Позиция2гоРегистра>();
@@ -148,7 +148,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     using (SQLiteDataReader sqlR = new SQLiteCommand { Connection = conn, CommandText = "SELECT Алкокод_списание, Алкокод, Количество, Статус_списание, Статус_постановка FROM Peresort ORDER BY НомерСтроки" }.ExecuteReader())
                     {
                         while (sqlR.Read())
@@ -163,7 +163,7 @@ namespace Egais_Master
 
         public void Обновление_Списка()
         {
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
             FunctionList.cache = null;
             FunctionList.cIdx = 0;
             listView1.VirtualListSize = positions.Count;
@@ -224,7 +224,7 @@ namespace Egais_Master
                 using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
                 {
                     conn.Open();
-                    new SQLiteCommand { Connection = conn, CommandText = Таблица }.ExecuteNonQuery();
+                    new SQLiteCommand { Connection = conn, CommandText = Создание_журнала }.ExecuteNonQuery();
                     new SQLiteCommand { Connection = conn, CommandText = "DELETE FROM Peresort" }.ExecuteNonQuery();
                     for (int i = 0; i < пары.Count; i++)
                     {
@@ -292,7 +292,7 @@ namespace Egais_Master
         private void Пересорт_2_регистр_Shown(object sender, EventArgs e)
         {
             positions = new List<positia>();
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
 
             listView1.RetrieveVirtualItem += FunctionList.listView_RetrieveVirtualItem;
             listView1.CacheVirtualItems += FunctionList.listView_CacheVirtualItems;
