@@ -53,7 +53,7 @@ namespace Egais_Master
 
         public void Обновление_Списка()
         {
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
             FunctionList.cache = null;
             FunctionList.cIdx = 0;
             listView1.VirtualListSize = positions.Count;
@@ -113,7 +113,7 @@ namespace Egais_Master
         private void Переотправка_ТТН_Shown(object sender, EventArgs e)
         {
             positions = new List<positia>();
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
 
             listView1.RetrieveVirtualItem += FunctionList.listView_RetrieveVirtualItem;
             listView1.CacheVirtualItems += FunctionList.listView_CacheVirtualItems;

@@ -64,7 +64,7 @@ namespace Egais_Master
         /// </summary>
         public void Обновление_Списка()
         {
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
             FunctionList.cache = null;
             FunctionList.cIdx = 0;
             listView1.VirtualListSize = positions.Count;
@@ -146,7 +146,7 @@ namespace Egais_Master
         private void Проверка_фильтра_УТМ_Shown(object sender, EventArgs e)
         {
             positions = new List<positia>();
-            FunctionList.link_positions = positions.Select(x => x).Cast<object>().ToList();
+            FunctionList.link_positions = positions.Cast<object>().ToList();
 
             listView1.RetrieveVirtualItem += FunctionList.listView_RetrieveVirtualItem;
             listView1.CacheVirtualItems += FunctionList.listView_CacheVirtualItems;
