@@ -1,6 +1,6 @@
 // Stand-in for the УТМ (the ЕГАИС transport module, an HTTP server), for running and testing the
 // client here; it is NOT the real module. It keeps its own state (state.xml) in memory and computes
-// every answer from that state and the request. Contract: ../shared/UTM-REPLIES.md and issue 3.
+// every answer from that state and the request. Contract: ../shared/UTM-REPLIES.md.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -239,7 +239,7 @@ namespace UtmStub
             catch (Exception ex)
             {
                 // a POST always gets 200 with <error> (the client calls EnsureSuccessStatusCode)
-                try { Send(ctx, ctx.Request.HttpMethod == "POST" ? 200 : 500, Xml, "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"no\"?><A><error>" + Esc("internal error: " + ex.Message) + "</error><ver>2</ver></A>"); }
+                try { Send(ctx, ctx.Request.HttpMethod == "POST" ? 200 : 500, Xml, ErrorA("internal error: " + ex.Message)); }
                 catch { try { ctx.Response.Abort(); } catch { } }
             }
         }
