@@ -12,7 +12,7 @@ namespace Egais_Master.Tests
     {
         // Справка 2 FB-000000100001 of the stand-in holds Марка1..3; Чужая is a mark of another
         // alcocode (…007) that no register holds.
-        internal const string Справка1 = "FB-000000100001";
+        internal const string Справка_с_марками = "FB-000000100001";
         internal const string Марка1 = "22N61312A1X4HEKVYY141ZTNEYEJ962FNC4HR7H6T5IE0JCKMIRMCSV5N5B6MWH4VXXO";
         internal const string Марка2 = "22N92622A1X4HEKVYY1I8JXYDL77U39T3IT4F1T4TZ1EE85WBB6BEE3Q0SJ8KT010FYO";
         internal const string Марка3 = "22N42282A1X4HEKVYY11YIA7ELWK3CVG7TQZPDNN3JSDXA0IVD4UCWYPYDBK5E8C065X";
@@ -23,7 +23,7 @@ namespace Egais_Master.Tests
         {
             Среда.Старт();
             Среда.Запросить_остатки();
-            Запросить_марки(Справка1, "0300000000012345001");
+            Запросить_марки(Справка_с_марками, "0300000000012345001");
 
             Крепкий_штучный_сканирование окно = Отсканировать(По_русски(Марка1), Марка1, "", Марка2, Чужая);
             Assert.Equal(new[] { Марка1 + " PDF-417", Марка2 + " PDF-417", Чужая + " PDF-417" },

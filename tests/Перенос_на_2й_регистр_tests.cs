@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -31,14 +30,7 @@ namespace Egais_Master.Tests
         /// </summary>
         internal static void Новые_остатки()
         {
-            lock (Data.БДЛокер)
-            {
-                using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
-                {
-                    conn.Open();
-                    new SQLiteCommand("DELETE FROM Documents", conn).ExecuteNonQuery();
-                }
-            }
+            Среда.Строки("DELETE FROM Documents");
             Среда.Запросить_остатки();
         }
 

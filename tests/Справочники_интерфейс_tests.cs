@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -22,21 +21,7 @@ namespace Egais_Master.Tests
             Среда.Старт();
             Kernel.GetVersiaUTM_CreateDB(); // второй запуск на той же базе: миграции не повторяются
             Среда.Запросить_остатки();
-            lock (Data.БДЛокер)
-            {
-                using (SQLiteConnection conn = new SQLiteConnection(Data.ПодключениеКБД))
-                {
-                    conn.Open();
-                    SQLiteCommand cmd4 = new SQLiteCommand(conn);
-                    cmd4.CommandText = "INSERT INTO Marki (алкокод, справка2,марка,остаток,списано) VALUES (@алкокод, @справка2,@марка,@остаток,@списано)";
-                    cmd4.Parameters.AddWithValue("@алкокод", "0300000000012345006");
-                    cmd4.Parameters.AddWithValue("@справка2", "FB-000000100002");
-                    cmd4.Parameters.AddWithValue("@марка", "22N00000A1X4HEKVYY6ИЗРЕДАКТОРА");
-                    cmd4.Parameters.AddWithValue("@остаток", null);
-                    cmd4.Parameters.AddWithValue("@списано", "0");
-                    cmd4.ExecuteNonQuery();
-                }
-            }
+            Среда.Строки("INSERT INTO Marki (алкокод, справка2, марка, остаток, списано) VALUES ('0300000000012345006', 'FB-000000100002', '22N00000A1X4HEKVYY6ИЗРЕДАКТОРА', NULL, '0')");
             List<string[]> организации = null;
             Среда.UI(() =>
             {

@@ -118,7 +118,7 @@ namespace Egais_Master.Tests
         {
             Среда.Старт();
             Среда.Запросить_остатки();
-            Выполнить("INSERT INTO Ban (алкокод, справка2, комментарий, xml, операция) VALUES ('0300000000012345006', 'FB-000000100006', 'Продукция ограничена', '<xml/>', 'Перенос на 2й регистр')");
+            Среда.Строки("INSERT INTO Ban (алкокод, справка2, комментарий, xml, операция) VALUES ('0300000000012345006', 'FB-000000100006', 'Продукция ограничена', '<xml/>', 'Перенос на 2й регистр')");
             string файл = Path.Combine(Application.StartupPath, "xml_zapros", "Письмо_заблокированные.html");
             File.Delete(файл);
             Утилиты окно = Открыть();
@@ -137,7 +137,7 @@ namespace Egais_Master.Tests
         {
             Среда.Старт();
             Среда.Запросить_остатки();
-            Выполнить("INSERT INTO Reg3_error (алкокод, справка2, xml, операция) VALUES ('0300000000012345001', 'FB-000000100001', '<xml/>', 'Запрос марок')");
+            Среда.Строки("INSERT INTO Reg3_error (алкокод, справка2, xml, операция) VALUES ('0300000000012345001', 'FB-000000100001', '<xml/>', 'Запрос марок')");
             string файл = Path.Combine(Application.StartupPath, "xml_zapros", "Письмо_расхождение1го3.html");
             File.Delete(файл);
             Утилиты окно = Открыть();
@@ -145,18 +145,6 @@ namespace Egais_Master.Tests
             string письмо = File.ReadAllText(файл);
             Assert.Contains("<td>FB-000000100001</td>", письмо);
             Assert.DoesNotContain("FB-000000100006", письмо);
-        }
-
-        private static void Выполнить(string sql)
-        {
-            lock (Data.БДЛокер)
-            {
-                using (var conn = new System.Data.SQLite.SQLiteConnection(Data.ПодключениеКБД))
-                {
-                    conn.Open();
-                    new System.Data.SQLite.SQLiteCommand(sql, conn).ExecuteNonQuery();
-                }
-            }
         }
     }
 }
